@@ -1,0 +1,1098 @@
+ using System;
+using System.Text;
+
+using nfsecomum;
+using Funcoes;
+using System.Security.Cryptography.X509Certificates;
+using System.Net.Security;
+using nfse_futurize_202;
+using System.Xml;
+using System.Web.Services.Protocols;
+using System.Net;
+using System.IO;
+using System.Xml.Serialization;
+using System.Xml.Schema;
+using System.Security.Cryptography;
+
+namespace plugins
+{
+    /// <summary>
+    /// 
+    ///  DOCUMENTAÇÃO ABRASF  http://www.nfse.gov.br/site/legislacao/documentacao-das-versoes-anteriores.html
+    /// 
+    /// </summary>
+
+    public class plugin_futurize_202 : IPluginSolucao
+    {
+
+        private const String VERSAONOVA = "2";
+
+        private const String VERSAO = "v2 20/05/2024";
+
+        private const String CABECALHO = "<cabecalho xmlns=\"http://www.abrasf.org.br/nfse.xsd\" versao=\"2.02\"><versaoDados>2.02</versaoDados></cabecalho>";
+
+        private string protocolo;
+
+        public void Versao(ref string versao)
+        {
+            versao = VERSAONOVA;
+        }
+
+        public void RetornaURLs(ref string producao, ref string homologacao)
+        {
+            //
+            // Retorna as URLs de Produção e Homologação , respectivamente .
+            //
+
+            producao = "https://bicasmg.nfse-futurize.com.br/webservice/prod";
+            homologacao = "https://bicasmg.nfse-futurize.com.br/webservice/homo";
+        }
+
+        #region funcoes específicas TINUS
+        private static bool ValidaCertificado(Object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
+        {
+            Log.WriteLine("Validando certificado: " + certificate.GetName());
+
+            return sslPolicyErrors == SslPolicyErrors.None;
+        }
+
+        #endregion
+
+
+        /// <summary>
+        /// Cada provedor DEVERÁ POSSUIR SEU METODO.
+        /// 
+        /// Este metodo recebe a finalização de importação : ConsultarLoteRpsEnvio para após ser tratada 
+        /// ser enviada ao provedor com sua precificação própria.
+        /// </summary>
+        /// <param name="envio"></param>
+        /// <param name="url"></param>
+        /// <param name="certificado"></param>
+        /// <param name="resposta"></param>
+        public void BeltaroConsultarLoteRps(nfsetipos.BeltaroConsultarLoteRpsEnvio envio, string url, X509Certificate2 certificado, ref string resposta)
+        {
+            Log.WriteLine("plugin_futurize_202 BeltaroConsultarLoteRps v2 20/05/2024");
+
+            if (FunGenericas.BuscaComplementosConfigurador(envio.ConsultarLoteRpsEnvio.Prestador.CpfCnpj.Item, "gerarNFSe").Trim().ToLower().Equals("sim"))
+            {
+                if (!Directory.Exists("controle")) Directory.CreateDirectory("controle");
+                string sNomArq = envio.ConsultarLoteRpsEnvio.Prestador.CpfCnpj.Item + "." + envio.ConsultarLoteRpsEnvio.Protocolo;
+                var file = new System.IO.StreamReader("controle\\" + sNomArq);
+                #region busca informações do arquivo de controle
+                string sLinha = "";
+                sLinha = file.ReadLine();
+                string[] sValores = sLinha.Split('|');
+                file.Close();
+                #endregion
+                nfsetipos.BeltaroConsultarNfseRpsEnvio envioConsultar = new nfsetipos.BeltaroConsultarNfseRpsEnvio();
+                envioConsultar.ConsultarNfseRpsEnvio = new nfsetipos.ConsultarNfseRpsEnvio();
+                envioConsultar.ConsultarNfseRpsEnvio.IdentificacaoRps = new nfsetipos.tcIdentificacaoRps();
+                envioConsultar.Ambiente = envio.Ambiente;
+                envioConsultar.Credenciais = envio.Credenciais;
+                envioConsultar.ConsultarNfseRpsEnvio.Prestador = envio.ConsultarLoteRpsEnvio.Prestador;
+                envioConsultar.ConsultarNfseRpsEnvio.IdentificacaoRps.Numero = sValores[0].Trim();
+                envioConsultar.ConsultarNfseRpsEnvio.IdentificacaoRps.Serie = sValores[1].Trim();
+                envioConsultar.ConsultarNfseRpsEnvio.IdentificacaoRps.Tipo = sbyte.Parse(sValores[2]);
+                this.BeltaroConsultarNfseRps(envioConsultar, url, certificado, ref resposta);
+                string sRetorno = resposta;
+                sRetorno = sRetorno.Replace("ConsultarNfseRpsResposta", "ConsultarLoteRpsResposta");
+                if (sRetorno.Contains("ListaMensagemRetorno"))
+                {
+                    sRetorno = sRetorno.Replace("<ListaMensagemRetorno>", "<Situacao>3</Situacao><ListaMensagemRetorno>");
+                }
+                else
+                {
+                    sRetorno = sRetorno.Replace("<CompNfse>", "<Situacao>4</Situacao><ListaNfse><CompNfse>");
+                    sRetorno = sRetorno.Replace("</ConsultarLoteRpsResposta>", "</ListaNfse></ConsultarLoteRpsResposta>");
+                }
+                resposta = sRetorno;
+            }
+            else
+            {
+                var consultarLoteRpsEnvio = ConverteConsultarLoteRpsEnvio(envio);
+                System.IO.Stream stream = new MemoryStream(512000);
+                System.Xml.Serialization.XmlSerializer xmlSerializer = new System.Xml.Serialization.XmlSerializer(typeof(ConsultarLoteRpsEnvio));
+                xmlSerializer.Serialize(stream, consultarLoteRpsEnvio);
+                stream.Seek(0, SeekOrigin.Begin);
+                byte[] xmlData = new byte[stream.Length];
+                stream.Read(xmlData, 0, (int)stream.Length);
+                string xml = System.Text.Encoding.UTF8.GetString(xmlData);
+
+                Log.WriteLine("ENVIO convertido\r\n" + xml);
+
+                XmlDocument dadosXmlDoc = FunGenericas.CriaXmlDocument(xml);
+
+
+                string sRetorno = this.Transmite(url, certificado, "ConsultarLoteRps", xml);
+                sRetorno = sRetorno.Replace("&lt;", "<");
+                sRetorno = sRetorno.Replace("&gt;", ">");
+
+                Log.WriteLine("RESPOSTA\r\n" + sRetorno);
+            }
+
+        }
+
+        public void BeltaroConsultarNfseRps(nfsetipos.BeltaroConsultarNfseRpsEnvio envio, string url, X509Certificate2 certificado, ref string resposta)
+        {
+            Log.WriteLine("plugin_futurize_202 BeltaroConsultarNfseRps v2 20/05/2024");
+
+            var consultarNfseRpsEnvio = ConverteConsultarNfseRpsEnvio(envio);
+            System.IO.Stream stream = new MemoryStream(512000);
+            System.Xml.Serialization.XmlSerializer xmlSerializer = new System.Xml.Serialization.XmlSerializer(typeof(ConsultarNfseRpsEnvio));
+            xmlSerializer.Serialize(stream, consultarNfseRpsEnvio);
+            stream.Seek(0, SeekOrigin.Begin);
+            byte[] xmlData = new byte[stream.Length];
+            stream.Read(xmlData, 0, (int)stream.Length);
+            string xml = System.Text.Encoding.UTF8.GetString(xmlData);
+
+            Log.WriteLine("ENVIO convertido\r\n" + xml);
+
+            XmlDocument dadosXmlDoc = FunGenericas.CriaXmlDocument(xml);
+
+            string sRetorno = this.Transmite(url, certificado, "ConsultarNfsePorRps", xml);
+
+            Log.WriteLine("RESPOSTA\r\n" + sRetorno);
+
+            if (sRetorno.Contains("&lt;") || sRetorno.Contains("&gt;"))
+            {
+                sRetorno = sRetorno.Replace("&lt;", "<").Replace("&gt;", ">");
+            }
+
+            int nIndex = sRetorno.IndexOf("<ConsultarNfseRpsResposta");
+            sRetorno = sRetorno.Substring(nIndex);
+            int ultimo = sRetorno.LastIndexOf("</ConsultarNfseRpsResposta>") + 27;
+            sRetorno = sRetorno.Substring(0, ultimo);
+
+
+            Log.WriteLine("RESPOSTA TRATADA\r\n" + sRetorno);
+
+            try
+            {
+                XmlDocument docResult = new XmlDocument();
+                XmlNodeList messageAll = null;
+
+                docResult.LoadXml(sRetorno);
+
+                messageAll = docResult.GetElementsByTagName("Numero", "*");
+
+                if (messageAll != null && messageAll.Count > 0)
+                {
+                    string gerarCompNfse = MontaCompNfse(sRetorno, envio.ConsultarNfseRpsEnvio.Prestador.CpfCnpj.Item);
+                    string sReplace = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><ConsultarNfseRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\">" + gerarCompNfse + "</ConsultarNfseRpsResposta>";
+                    resposta = sReplace;
+                }
+                else
+                {
+                    XmlNodeList mensagemErro = docResult.GetElementsByTagName("MensagemRetorno", "*");
+                    string erro = "";
+                    foreach (XmlNode item in mensagemErro)
+                    {
+                        erro = erro + "<MensagemRetorno><Codigo>" + item.ChildNodes.Item(0).InnerText
+                        + "</Codigo><Mensagem>" + item.ChildNodes.Item(1).InnerText + "</Mensagem><Correcao>"
+                        + item.ChildNodes.Item(2).InnerText + "</Correcao></MensagemRetorno>";
+                    }
+                    resposta = "<ConsultarNfseRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\">"
+                    + "<ListaMensagemRetorno>" + erro + "</ListaMensagemRetorno></ConsultarNfseRpsResposta>";
+                }
+            }
+            catch (Exception e)
+            {
+                Log.WriteLine("Nota com erro 2: catch");
+                resposta = "<ConsultarNfseRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaMensagemRetorno>"
+                + "<MensagemRetorno><Codigo>E99</Codigo><Mensagem>Erro de exceção no plugin</Mensagem><Correcao>"
+                + e.ToString() + "</Correcao></MensagemRetorno>"
+                + "</ListaMensagemRetorno></ConsultarNfseRpsResposta>";
+            }
+
+        }
+
+        public void BeltaroConsultarNfse(nfsetipos.BeltaroConsultarNfseEnvio envio, string url, X509Certificate2 certificado, ref string resposta)
+        {
+            Log.WriteLine("plugin_futurize_202 BeltaroConsultarNfse v2 20/05/2024");
+
+            var consultarNfseEnvio = ConverteConsultarNfseEnvio(envio);
+            System.IO.Stream stream = new MemoryStream(512000);
+            System.Xml.Serialization.XmlSerializer xmlSerializer = new System.Xml.Serialization.XmlSerializer(typeof(ConsultarNfseFaixaEnvio));
+            xmlSerializer.Serialize(stream, consultarNfseEnvio);
+            stream.Seek(0, SeekOrigin.Begin);
+            byte[] xmlData = new byte[stream.Length];
+            stream.Read(xmlData, 0, (int)stream.Length);
+            string xml = System.Text.Encoding.UTF8.GetString(xmlData);
+
+            Log.WriteLine("ENVIO convertido\r\n" + xml);
+
+            XmlDocument dadosXmlDoc = FunGenericas.CriaXmlDocument(xml);
+
+            string sRetorno = this.Transmite(url, certificado, "ConsultarNfsePorFaixa", xml);
+            sRetorno = sRetorno.Replace("&lt;", "<");
+            sRetorno = sRetorno.Replace("&gt;", ">");
+
+            Log.WriteLine("RESPOSTA\r\n" + sRetorno);
+        }
+
+        private String Transmite(string url, X509Certificate2 certificado, string operacao, string xml)
+        {
+            ServicePointManager.Expect100Continue = false;
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+
+            HttpWebRequest httpRequest = (HttpWebRequest)WebRequest.Create(url);
+
+            if (url.ToLower().StartsWith("https"))
+            {
+                httpRequest.ClientCertificates.Add(certificado);
+            }
+
+            httpRequest.Method = "POST";
+            httpRequest.ContentType = "text/xml;charset=UTF-8";
+
+            String namespc = "http://nfse.abrasf.org.br/" + operacao;
+
+            httpRequest.Headers.Add("SOAPAction", namespc);
+
+            string sSoap =
+                 "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:nfse=\"http://nfse.abrasf.org.br\"><soapenv:Header/><soapenv:Body><nfse:"
+                + operacao + "Request><nfseCabecMsg><![CDATA[" + CABECALHO + "]]></nfseCabecMsg><nfseDadosMsg><![CDATA["
+                + xml + "]]></nfseDadosMsg></nfse:" + operacao + "Request></soapenv:Body></soapenv:Envelope>";
+
+            Log.WriteLine("Soap:\r\n " + sSoap);
+
+            UTF8Encoding encoding = new UTF8Encoding();
+
+            Byte[] bytes = encoding.GetBytes(sSoap);
+
+            httpRequest.ContentLength = bytes.Length;
+
+            Stream stream = httpRequest.GetRequestStream();
+
+            stream.Write(bytes, 0, bytes.Length);
+
+            stream.Close();
+
+            WebResponse webResponse = httpRequest.GetResponse();
+
+            StreamReader streamReader = new StreamReader(webResponse.GetResponseStream());
+
+            string sRetorno = streamReader.ReadToEnd();
+
+            streamReader.Close();
+
+            return sRetorno;
+        }
+
+        /// <summary>
+        /// Tratar lote processado da prefeitura
+        /// </summary>
+        /// <param name="respPrefeitura">Resposta do lote processado</param>
+        /// <param name="cnpj">Cnpj da prefeitura</param>
+        /// <returns>string com as informações do comp nfse</returns>
+        private string MontaCompNfse(string respPrefeitura, string cnpj)
+        {
+            XmlDocument docCompNfse = FunGenericas.CriaXmlDocument(respPrefeitura);
+            string sNum = "";
+            XmlNodeList messageAll = docCompNfse.GetElementsByTagName("Numero", "*");
+            XmlNodeList numeroRps = docCompNfse.GetElementsByTagName("IdentificacaoRps");
+            XmlNodeList inf = docCompNfse.GetElementsByTagName("InfDeclaracaoPrestacaoServico");
+            XmlNodeList dhProcessamentoList = docCompNfse.GetElementsByTagName("DataEmissao", "*");
+            XmlNodeList verificacaoList = docCompNfse.GetElementsByTagName("CodigoVerificacao", "*");
+
+            sNum = messageAll[0].InnerText;
+            string sNumRps = numeroRps[0].ChildNodes[0].InnerText;
+
+
+            string sCompNfse = "<CompNfse><Nfse><InfNfse><Numero>" + sNum + "</Numero><CodigoVerificacao>" + verificacaoList[0].InnerText + "</CodigoVerificacao>"
+                + "<DataEmissao>" + dhProcessamentoList[0].InnerText + "</DataEmissao><DeclaracaoPrestacaoServico>"
+                + "<InfDeclaracaoPrestacaoServico><Rps><IdentificacaoRps><Numero>" + sNumRps + "</Numero><Serie>NFe"
+                + "</Serie><Tipo>1</Tipo></IdentificacaoRps><DataEmissao>" + dhProcessamentoList[0].InnerText
+                + "</DataEmissao> <Status>0</Status></Rps><Competencia>" + dhProcessamentoList[0].InnerText
+                + "</Competencia><OptanteSimplesNacional>2</OptanteSimplesNacional><IncentivoFiscal>2</IncentivoFiscal>"
+                + "</InfDeclaracaoPrestacaoServico></DeclaracaoPrestacaoServico></InfNfse></Nfse></CompNfse>";
+
+            return sCompNfse;
+        }
+
+        private string MontaRetCancelamento(string respPrefeitura, nfsetipos.BeltaroCancelarNfseEnvio envio)
+        {
+            string sNumeroNfse = FunGenericas.retornaNumeroNfse(envio.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.Numero);
+            string sCNPJ = envio.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CpfCnpj.Item;
+            string sDataHora = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss");
+            string sNumero = "";
+
+            sNumero = VerificaNumeroNfseParam(sCNPJ, sNumeroNfse);
+
+            string retCancelamento;
+
+            retCancelamento = "<RetCancelamento><NfseCancelamento versao=\"2.04\"><Confirmacao><Pedido><InfPedidoCancelamento><IdentificacaoNfse><Numero>" + sNumero
+                + "</Numero><CpfCnpj><Cnpj>" + sCNPJ + "</Cnpj></CpfCnpj><InscricaoMunicipal>"
+                + envio.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.InscricaoMunicipal
+                + "</InscricaoMunicipal><CodigoMunicipio>" + envio.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CodigoMunicipio.ToString()
+                + "</CodigoMunicipio></IdentificacaoNfse><CodigoCancelamento>2</CodigoCancelamento></InfPedidoCancelamento></Pedido>"
+                + "<DataHora>" + sDataHora + "</DataHora></Confirmacao></NfseCancelamento></RetCancelamento>";
+
+            return retCancelamento;
+        }
+
+        private string montaMensagemRetorno(string resposta, string cnpj)
+        {
+            XmlDocument listaMensagem = new XmlDocument();
+            listaMensagem.LoadXml(resposta);
+            XmlNodeList mensagemRetorno = listaMensagem.GetElementsByTagName("Resultado", "*");
+            if (mensagemRetorno == null || mensagemRetorno.Count == 0)
+                mensagemRetorno = listaMensagem.GetElementsByTagName("MensagemRetorno", "*");
+            string erro = "";
+            foreach (XmlNode item in mensagemRetorno)
+            {
+                string codigo = item.ChildNodes.Item(0) != null ? item.ChildNodes.Item(0).InnerText : "";
+                string mensagem = item.ChildNodes.Item(1) != null ? item.ChildNodes.Item(1).InnerText : "";
+                string correcao = item.ChildNodes.Item(2) != null ? item.ChildNodes.Item(2).InnerText : "";
+
+                if (correcao.Equals(""))
+                    correcao = "Verificar mensagem de erro e realizar a correção";
+
+                if (mensagem.Equals(""))
+                    mensagem = correcao;
+
+                if (codigo.Equals("L158") || codigo.Equals("E179"))
+                {
+                    erro = erro + "<MensagemRetorno><Codigo>" + codigo
+                        + "</Codigo><Mensagem>" + mensagem + "</Mensagem><Correcao>"
+                        + correcao + "</Correcao></MensagemRetorno>";
+                }
+                else
+                {
+                    erro = erro + "<MensagemRetorno><Codigo>" + codigo
+                       + "</Codigo><Mensagem>" + mensagem + "</Mensagem><Correcao>"
+                       + correcao + "</Correcao></MensagemRetorno>";
+                }
+            }
+
+            if (erro.Equals(""))
+            {
+                erro = "<MensagemRetorno><Codigo>99</Codigo><Mensagem>nota não encontrado na base de dados da prefeitura</Mensagem>"
+                     + "<Correcao>Realize nova consulta!</Correcao></MensagemRetorno>";
+            }
+            return erro;
+        }
+        public static string VerificaNumeroNfseParam(string psCnpj, string psNumeroNfse)
+        {
+            if (CarregaParamNumeroNotaPrefeitura(psCnpj))
+            {
+                return psNumeroNfse;
+            }
+            else
+            {
+                return retornaNumeroNfse(psNumeroNfse);
+            }
+        }
+
+        public static bool CarregaParamNumeroNotaPrefeitura(string cnpj)
+        {
+            XmlDocument xmlDocument = new XmlDocument();
+            xmlDocument.Load("integrador_nfse.xml");
+
+            var listagem = xmlDocument.FirstChild.NextSibling;
+            string numeroNotaPrefeitura = "";
+
+            foreach (XmlNode item in listagem)
+            {
+                XmlNode Cnpj = item.FirstChild;
+
+                if (Cnpj.InnerText.Equals(cnpj))
+                {
+                    Cnpj = Cnpj.NextSibling;
+
+                    while (Cnpj != null)
+                    {
+                        if (Cnpj.LocalName.Equals("numeroNotaPrefeitura"))
+                        {
+                            numeroNotaPrefeitura = Cnpj.InnerText;
+                        }
+
+                        Cnpj = Cnpj.NextSibling;
+                    }
+                }
+            }
+
+            return (numeroNotaPrefeitura.Equals("s")) ? true : false;
+        }
+
+        public static string retornaNumeroNfse(string numeroNfse)
+        {
+            try
+            {
+                if (numeroNfse.Trim().Length > 11)
+                {
+                    numeroNfse = long.Parse(numeroNfse.Substring(4)).ToString();
+                }
+                else
+                {
+                    if (numeroNfse != null && numeroNfse != "")
+                    {
+                        numeroNfse = long.Parse(numeroNfse).ToString();
+                    }
+                }
+                return numeroNfse;
+            }
+            catch
+            {
+                return numeroNfse;
+            }
+        }
+
+        public EnviarLoteRpsEnvio ConverteEnviarLoteRpsEnvio(nfsetipos.BeltaroEnviarLoteRpsEnvio orig)
+        {
+            EnviarLoteRpsEnvio enviarLoteRpsEnvio = new EnviarLoteRpsEnvio();
+            enviarLoteRpsEnvio.LoteRps = new tcLoteRps();
+
+            tcLoteRps tcLoteRps = enviarLoteRpsEnvio.LoteRps;
+
+            nfsetipos.tcLoteRps tcLoteRpsEnvio = orig.EnviarLoteRpsEnvio.LoteRps;
+
+            tcLoteRps.Id = tcLoteRpsEnvio.Id;
+            tcLoteRps.versao = tcLoteRpsEnvio.versao;
+            tcLoteRps.NumeroLote = tcLoteRpsEnvio.NumeroLote;
+
+            tcLoteRps.CpfCnpj = new tcCpfCnpj();
+            tcLoteRps.CpfCnpj.ItemElementName = (ItemChoiceType)tcLoteRpsEnvio.CpfCnpj.ItemElementName;
+            tcLoteRps.CpfCnpj.Item = tcLoteRpsEnvio.CpfCnpj.Item;
+
+            tcLoteRps.InscricaoMunicipal = tcLoteRpsEnvio.InscricaoMunicipal;
+
+            tcLoteRps.QuantidadeRps = tcLoteRpsEnvio.QuantidadeRps;
+
+            tcLoteRps.ListaRps = new tcDeclaracaoPrestacaoServico[tcLoteRps.QuantidadeRps];
+
+            for (int nCont = 0; nCont < tcLoteRps.QuantidadeRps; nCont++)
+            {
+                tcLoteRps.ListaRps[nCont] = new tcDeclaracaoPrestacaoServico();
+                tcLoteRps.ListaRps[nCont].InfDeclaracaoPrestacaoServico = new tcInfDeclaracaoPrestacaoServico();
+
+                tcInfDeclaracaoPrestacaoServico sourceInfDeclaracaoPrestacaoServico = tcLoteRps.ListaRps[nCont].InfDeclaracaoPrestacaoServico;
+                nfsetipos.tcInfDeclaracaoPrestacaoServico destInfDeclaracaoPrestacaoServico = tcLoteRpsEnvio.ListaRps[nCont].InfDeclaracaoPrestacaoServico;
+
+                sourceInfDeclaracaoPrestacaoServico.Rps = new tcInfRps();
+
+                tcInfRps destinfRps = sourceInfDeclaracaoPrestacaoServico.Rps;
+                nfsetipos.tcInfRps soorceInfRps = destInfDeclaracaoPrestacaoServico.Rps;
+
+                sourceInfDeclaracaoPrestacaoServico.Competencia = destInfDeclaracaoPrestacaoServico.Competencia;
+
+                sourceInfDeclaracaoPrestacaoServico.Servico = new tcDadosServico();
+
+                tcDadosServico destsourceServico = sourceInfDeclaracaoPrestacaoServico.Servico;
+                nfsetipos.tcDadosServico soorceServico = destInfDeclaracaoPrestacaoServico.Servico;
+
+                destinfRps.Id = soorceInfRps.Id;
+                destinfRps.IdentificacaoRps = new tcIdentificacaoRps();
+                destinfRps.IdentificacaoRps.Numero = soorceInfRps.IdentificacaoRps.Numero;
+                destinfRps.IdentificacaoRps.Serie = soorceInfRps.IdentificacaoRps.Serie;
+                destinfRps.IdentificacaoRps.Tipo = soorceInfRps.IdentificacaoRps.Tipo;
+                destinfRps.DataEmissao = soorceInfRps.DataEmissao;
+                destinfRps.Status = soorceInfRps.Status;
+                destinfRps.RpsSubstituido = null;
+
+                sourceInfDeclaracaoPrestacaoServico.RegimeEspecialTributacaoSpecified = destInfDeclaracaoPrestacaoServico.RegimeEspecialTributacaoSpecified;
+                sourceInfDeclaracaoPrestacaoServico.RegimeEspecialTributacao = destInfDeclaracaoPrestacaoServico.RegimeEspecialTributacao;
+                sourceInfDeclaracaoPrestacaoServico.OptanteSimplesNacional = destInfDeclaracaoPrestacaoServico.OptanteSimplesNacional;
+                sourceInfDeclaracaoPrestacaoServico.IncentivoFiscal = destInfDeclaracaoPrestacaoServico.IncentivoFiscal;
+
+                destsourceServico.Valores = new tcValoresDeclaracaoServico();
+
+                tcValoresDeclaracaoServico destValoresDeclaracaoServico = destsourceServico.Valores;
+                nfsetipos.tcValoresDeclaracaoServico soorceValoresDeclaracaoServico = soorceServico.Valores;
+
+                destValoresDeclaracaoServico.ValorServicos = soorceValoresDeclaracaoServico.ValorServicos;
+                destValoresDeclaracaoServico.ValorDeducoes = soorceValoresDeclaracaoServico.ValorDeducoes;
+                destValoresDeclaracaoServico.ValorDeducoesSpecified = soorceValoresDeclaracaoServico.ValorDeducoesSpecified;
+                destValoresDeclaracaoServico.ValorPis = soorceValoresDeclaracaoServico.ValorPis;
+                destValoresDeclaracaoServico.ValorPisSpecified = soorceValoresDeclaracaoServico.ValorPisSpecified;
+                destValoresDeclaracaoServico.ValorCofins = soorceValoresDeclaracaoServico.ValorCofins;
+                destValoresDeclaracaoServico.ValorCofinsSpecified = soorceValoresDeclaracaoServico.ValorCofinsSpecified;
+                destValoresDeclaracaoServico.ValorInss = soorceValoresDeclaracaoServico.ValorInss;
+                destValoresDeclaracaoServico.ValorInssSpecified = soorceValoresDeclaracaoServico.ValorInssSpecified;
+                destValoresDeclaracaoServico.ValorIr = soorceValoresDeclaracaoServico.ValorIr;
+                destValoresDeclaracaoServico.ValorIrSpecified = soorceValoresDeclaracaoServico.ValorIrSpecified;
+                destValoresDeclaracaoServico.ValorCsll = soorceValoresDeclaracaoServico.ValorCsll;
+                destValoresDeclaracaoServico.ValorCsllSpecified = soorceValoresDeclaracaoServico.ValorCsllSpecified;
+                destValoresDeclaracaoServico.OutrasRetencoes = soorceValoresDeclaracaoServico.OutrasRetencoes;
+                destValoresDeclaracaoServico.OutrasRetencoesSpecified = soorceValoresDeclaracaoServico.OutrasRetencoesSpecified;
+                destValoresDeclaracaoServico.ValorIss = soorceValoresDeclaracaoServico.ValorIss;
+                destValoresDeclaracaoServico.ValorIssSpecified = soorceValoresDeclaracaoServico.ValorIssSpecified;
+                destValoresDeclaracaoServico.Aliquota = soorceValoresDeclaracaoServico.Aliquota;
+                destValoresDeclaracaoServico.AliquotaSpecified = soorceValoresDeclaracaoServico.AliquotaSpecified;
+                destValoresDeclaracaoServico.DescontoIncondicionado = soorceValoresDeclaracaoServico.DescontoIncondicionado;
+                destValoresDeclaracaoServico.DescontoIncondicionadoSpecified = soorceValoresDeclaracaoServico.DescontoIncondicionadoSpecified;
+                destValoresDeclaracaoServico.DescontoCondicionado = soorceValoresDeclaracaoServico.DescontoCondicionado;
+                destValoresDeclaracaoServico.DescontoCondicionadoSpecified = soorceValoresDeclaracaoServico.DescontoCondicionadoSpecified;
+
+                destsourceServico.IssRetido = soorceServico.IssRetido;
+                destsourceServico.ResponsavelRetencao = soorceServico.ResponsavelRetencao;
+                destsourceServico.ItemListaServico = soorceServico.ItemListaServico;
+                destsourceServico.CodigoCnaeSpecified = soorceServico.CodigoCnaeSpecified;
+                destsourceServico.CodigoCnae = soorceServico.CodigoCnae;
+                destsourceServico.CodigoTributacaoMunicipio = soorceServico.CodigoTributacaoMunicipio;
+                destsourceServico.Discriminacao = soorceServico.Discriminacao;
+                destsourceServico.CodigoMunicipio = soorceServico.CodigoMunicipio;
+                destsourceServico.CodigoPais = soorceServico.CodigoPais;
+                destsourceServico.ExigibilidadeISS = soorceServico.ExigibilidadeISS;
+                destsourceServico.MunicipioIncidenciaSpecified = false;
+
+                if (soorceServico.ExigibilidadeISS == 1 || soorceServico.ExigibilidadeISS == 6 || soorceServico.ExigibilidadeISS == 7)
+                {
+                    destsourceServico.MunicipioIncidenciaSpecified = true;
+                    destsourceServico.MunicipioIncidencia = soorceServico.CodigoMunicipio;
+                }
+
+                destsourceServico.NumeroProcesso = soorceServico.NumeroProcesso;
+
+                sourceInfDeclaracaoPrestacaoServico.Prestador = new tcIdentificacaoPrestador();
+                sourceInfDeclaracaoPrestacaoServico.Prestador.CpfCnpj = new tcCpfCnpj();
+                sourceInfDeclaracaoPrestacaoServico.Prestador.CpfCnpj.ItemElementName = (ItemChoiceType)destInfDeclaracaoPrestacaoServico.Prestador.CpfCnpj.ItemElementName;
+                sourceInfDeclaracaoPrestacaoServico.Prestador.CpfCnpj.Item = destInfDeclaracaoPrestacaoServico.Prestador.CpfCnpj.Item;
+                sourceInfDeclaracaoPrestacaoServico.Prestador.InscricaoMunicipal = destInfDeclaracaoPrestacaoServico.Prestador.InscricaoMunicipal;
+
+                // tomador
+
+                tcDadosTomador destinfTomador = sourceInfDeclaracaoPrestacaoServico.Tomador = new tcDadosTomador();
+                nfsetipos.tcDadosTomador soorceInfTomador = destInfDeclaracaoPrestacaoServico.Tomador;
+
+                if (soorceInfTomador.IdentificacaoTomador != null)
+                {
+                    destinfTomador.IdentificacaoTomador = new tcIdentificacaoTomador();
+
+                    if (soorceInfTomador.IdentificacaoTomador.CpfCnpj != null)
+                    {
+                        destinfTomador.IdentificacaoTomador.CpfCnpj = new tcCpfCnpj();
+                        destinfTomador.IdentificacaoTomador.CpfCnpj.ItemElementName = (ItemChoiceType)soorceInfTomador.IdentificacaoTomador.CpfCnpj.ItemElementName;
+                        destinfTomador.IdentificacaoTomador.CpfCnpj.Item = soorceInfTomador.IdentificacaoTomador.CpfCnpj.Item;
+                    }
+                    destinfTomador.IdentificacaoTomador.InscricaoMunicipal = soorceInfTomador.IdentificacaoTomador.InscricaoMunicipal;
+                }
+                destinfTomador.RazaoSocial = soorceInfTomador.RazaoSocial;
+
+                if (soorceServico.ExigibilidadeISS == 4)
+                {
+                    if (orig.ComplementoServicos[nCont].Servico.CodigoPais != null)
+                        destsourceServico.CodigoPais = orig.ComplementoServicos[nCont].Servico.CodigoPais;
+                }
+
+
+                if (soorceInfTomador.Endereco != null)
+                {
+                    destinfTomador.Endereco = new tcEndereco();
+                    destinfTomador.Endereco.Endereco = soorceInfTomador.Endereco.Endereco;
+                    destinfTomador.Endereco.Numero = soorceInfTomador.Endereco.Numero;
+                    destinfTomador.Endereco.Complemento = soorceInfTomador.Endereco.Complemento;
+                    destinfTomador.Endereco.Bairro = soorceInfTomador.Endereco.Bairro;
+                    destinfTomador.Endereco.CodigoMunicipioSpecified = soorceInfTomador.Endereco.CodigoMunicipioSpecified;
+                    destinfTomador.Endereco.CodigoMunicipio = soorceInfTomador.Endereco.CodigoMunicipio;
+                    destinfTomador.Endereco.Uf = soorceInfTomador.Endereco.Uf;
+
+                    if (soorceInfTomador.Endereco.Uf.Equals("EX", StringComparison.OrdinalIgnoreCase) && soorceInfTomador.Endereco.CodigoMunicipio.ToString().Equals("9999999"))
+                        destinfTomador.Endereco.CodigoPais = soorceInfTomador.Endereco.CodigoPais.ToString();
+                    else
+                        destinfTomador.Endereco.CodigoPais = "1058";
+
+                    if ((destsourceServico.CodigoPais != null) && (destsourceServico.CodigoPais.Trim() != "1058"))
+                        destinfTomador.Endereco.CodigoPais = soorceInfTomador.Endereco.CodigoPais.ToString();
+
+                    destinfTomador.Endereco.Cep = soorceInfTomador.Endereco.Cep;
+                }
+
+                if (soorceInfTomador.Contato != null)
+                {
+                    destinfTomador.Contato = new tcContato();
+                    destinfTomador.Contato.Telefone = soorceInfTomador.Contato.Telefone;
+                    destinfTomador.Contato.Email = soorceInfTomador.Contato.Email;
+                }
+
+                sourceInfDeclaracaoPrestacaoServico.Intermediario = null;
+            }
+
+            return enviarLoteRpsEnvio;
+        }
+
+        private nfsetipos.EnviarLoteRpsResposta ConverteEnviarLoteRpsResposta(nfse_futurize_202.EnviarLoteRpsResposta orig)
+        {
+            nfsetipos.EnviarLoteRpsResposta dest = new nfsetipos.EnviarLoteRpsResposta();
+
+            dest.Items
+                = new object[orig.Items.Length];
+
+            dest.ItemsElementName
+                = new nfsetipos.ItemsChoiceType3[orig.Items.Length];
+
+            for (int i = 0; i < orig.Items.Length; i++)
+            {
+                if (orig.ItemsElementName[i] == ItemsChoiceType3.NumeroLote)
+                {
+                    dest.ItemsElementName[i] = nfsetipos.ItemsChoiceType3.NumeroLote;
+                    dest.Items[i] = orig.Items[i];
+                }
+
+                else if (orig.ItemsElementName[i] == ItemsChoiceType3.DataRecebimento)
+                {
+                    dest.ItemsElementName[i] = nfsetipos.ItemsChoiceType3.DataRecebimento;
+                    dest.Items[i] = orig.Items[i];
+                }
+
+                else if (orig.ItemsElementName[i] == ItemsChoiceType3.Protocolo)
+                {
+                    dest.ItemsElementName[i] = nfsetipos.ItemsChoiceType3.Protocolo;
+                    dest.Items[i] = orig.Items[i];
+                    protocolo = (String)orig.Items[i];
+                }
+
+                else if (orig.ItemsElementName[i] == ItemsChoiceType3.ListaMensagemRetorno)
+                {
+                    dest.ItemsElementName[i] = nfsetipos.ItemsChoiceType3.ListaMensagemRetorno;
+                    dest.Items[i] = new nfsetipos.ListaMensagemRetorno();
+                    ConverteListaMensagemRetorno((nfse_futurize_202.ListaMensagemRetorno)orig.Items[i], (nfsetipos.ListaMensagemRetorno)dest.Items[i]);
+                }
+            }
+
+            return dest;
+        }
+
+        private GerarNfseEnvio ConverteGerarNfseEnvio(nfsetipos.BeltaroEnviarLoteRpsEnvio orig)
+        {
+            GerarNfseEnvio gerarNfseEnvio = new GerarNfseEnvio();
+
+            gerarNfseEnvio.Rps = new tcDeclaracaoPrestacaoServico();
+            gerarNfseEnvio.Rps.InfDeclaracaoPrestacaoServico = new tcInfDeclaracaoPrestacaoServico();
+
+            tcInfDeclaracaoPrestacaoServico infDeclaracaoPrestacaoServico = gerarNfseEnvio.Rps.InfDeclaracaoPrestacaoServico;
+            nfsetipos.tcInfDeclaracaoPrestacaoServico infDeclaracaoPrestacaoServiceV1 = orig.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico;
+
+            infDeclaracaoPrestacaoServico.Rps = new tcInfRps();
+
+            tcInfRps infRps = infDeclaracaoPrestacaoServico.Rps;
+            nfsetipos.tcInfRps infRpsV1 = infDeclaracaoPrestacaoServiceV1.Rps;
+
+            infDeclaracaoPrestacaoServico.Competencia = infDeclaracaoPrestacaoServiceV1.Competencia;
+
+            infDeclaracaoPrestacaoServico.Servico = new tcDadosServico();
+
+            tcDadosServico serviceSource = infDeclaracaoPrestacaoServico.Servico;
+            nfsetipos.tcDadosServico serviceDest = infDeclaracaoPrestacaoServiceV1.Servico;
+
+
+            infRps.Id = infRpsV1.Id;
+            infRps.IdentificacaoRps = new tcIdentificacaoRps();
+
+            int iNum = Convert.ToInt32(infRpsV1.IdentificacaoRps.Numero.Trim());
+            infRps.IdentificacaoRps.Numero = iNum.ToString();
+            infRps.IdentificacaoRps.Serie = infRpsV1.IdentificacaoRps.Serie;
+            infRps.IdentificacaoRps.Tipo = infRpsV1.IdentificacaoRps.Tipo;
+
+            infRps.DataEmissao = infRpsV1.DataEmissao;
+            infRps.Status = infRpsV1.Status;
+            infRps.RpsSubstituido = null;
+
+            infDeclaracaoPrestacaoServico.Id = infRpsV1.Id;
+
+            infDeclaracaoPrestacaoServico.RegimeEspecialTributacaoSpecified = infDeclaracaoPrestacaoServiceV1.RegimeEspecialTributacaoSpecified;
+            infDeclaracaoPrestacaoServico.RegimeEspecialTributacao = infDeclaracaoPrestacaoServiceV1.RegimeEspecialTributacao;
+            infDeclaracaoPrestacaoServico.OptanteSimplesNacional = infDeclaracaoPrestacaoServiceV1.OptanteSimplesNacional;
+            infDeclaracaoPrestacaoServico.IncentivoFiscal = infDeclaracaoPrestacaoServiceV1.IncentivoFiscal;
+
+            serviceSource.Valores = new tcValoresDeclaracaoServico();
+
+            tcValoresDeclaracaoServico valoreDeclaracaoServicoSource = serviceSource.Valores;
+            nfsetipos.tcValoresDeclaracaoServico valoreDeclaracaoServicoDest = serviceDest.Valores;
+
+            valoreDeclaracaoServicoSource.ValorServicos = valoreDeclaracaoServicoDest.ValorServicos;
+            valoreDeclaracaoServicoSource.ValorDeducoesSpecified = valoreDeclaracaoServicoDest.ValorDeducoesSpecified;
+            valoreDeclaracaoServicoSource.ValorDeducoes = valoreDeclaracaoServicoDest.ValorDeducoes;
+            valoreDeclaracaoServicoSource.ValorPisSpecified = valoreDeclaracaoServicoDest.ValorPisSpecified;
+            valoreDeclaracaoServicoSource.ValorPis = valoreDeclaracaoServicoDest.ValorPis;
+            valoreDeclaracaoServicoSource.ValorCofinsSpecified = valoreDeclaracaoServicoDest.ValorCofinsSpecified;
+            valoreDeclaracaoServicoSource.ValorCofins = valoreDeclaracaoServicoDest.ValorCofins;
+            valoreDeclaracaoServicoSource.ValorInssSpecified = valoreDeclaracaoServicoDest.ValorInssSpecified;
+            valoreDeclaracaoServicoSource.ValorInss = valoreDeclaracaoServicoDest.ValorInss;
+            valoreDeclaracaoServicoSource.ValorIrSpecified = valoreDeclaracaoServicoDest.ValorIrSpecified;
+            valoreDeclaracaoServicoSource.ValorIr = valoreDeclaracaoServicoDest.ValorIr;
+            valoreDeclaracaoServicoSource.ValorCsllSpecified = valoreDeclaracaoServicoDest.ValorCsllSpecified;
+            valoreDeclaracaoServicoSource.ValorCsll = valoreDeclaracaoServicoDest.ValorCsll;
+            valoreDeclaracaoServicoSource.OutrasRetencoesSpecified = valoreDeclaracaoServicoDest.OutrasRetencoesSpecified;
+            valoreDeclaracaoServicoSource.OutrasRetencoes = valoreDeclaracaoServicoDest.OutrasRetencoes;
+            valoreDeclaracaoServicoSource.ValorIss = valoreDeclaracaoServicoDest.ValorIss;
+            valoreDeclaracaoServicoSource.ValorIssSpecified = valoreDeclaracaoServicoDest.ValorIssSpecified;
+            valoreDeclaracaoServicoSource.Aliquota = valoreDeclaracaoServicoDest.Aliquota;
+            valoreDeclaracaoServicoSource.AliquotaSpecified = valoreDeclaracaoServicoDest.AliquotaSpecified;
+            valoreDeclaracaoServicoSource.DescontoIncondicionadoSpecified = valoreDeclaracaoServicoDest.DescontoIncondicionadoSpecified;
+            valoreDeclaracaoServicoSource.DescontoIncondicionado = valoreDeclaracaoServicoDest.DescontoIncondicionado;
+            valoreDeclaracaoServicoSource.DescontoCondicionadoSpecified = valoreDeclaracaoServicoDest.DescontoCondicionadoSpecified;
+            valoreDeclaracaoServicoSource.DescontoCondicionado = valoreDeclaracaoServicoDest.DescontoCondicionado;
+
+            serviceSource.IssRetido = serviceDest.IssRetido;
+            serviceSource.ResponsavelRetencao = serviceDest.ResponsavelRetencao;
+            serviceSource.ResponsavelRetencaoSpecified = serviceDest.ResponsavelRetencaoSpecified;
+            serviceSource.ItemListaServico = serviceDest.ItemListaServico;
+            serviceSource.CodigoCnaeSpecified = serviceDest.CodigoCnaeSpecified;
+            serviceSource.CodigoCnae = serviceDest.CodigoCnae;
+            serviceSource.CodigoTributacaoMunicipio = serviceDest.CodigoTributacaoMunicipio;
+            serviceSource.Discriminacao = serviceDest.Discriminacao;
+            serviceSource.CodigoMunicipio = serviceDest.CodigoMunicipio;
+            serviceSource.CodigoPais = serviceDest.CodigoPais;
+            serviceSource.ExigibilidadeISS = serviceDest.ExigibilidadeISS;
+
+
+            serviceSource.MunicipioIncidenciaSpecified = false;
+
+            if (serviceDest.ExigibilidadeISS == 1 || serviceDest.ExigibilidadeISS == 6 || serviceDest.ExigibilidadeISS == 7)
+            {
+                serviceSource.MunicipioIncidenciaSpecified = true;
+                serviceSource.MunicipioIncidencia = serviceDest.CodigoMunicipio;
+            }
+
+            serviceSource.NumeroProcesso = serviceDest.NumeroProcesso;
+
+            infDeclaracaoPrestacaoServico.Prestador = new tcIdentificacaoPrestador();
+            infDeclaracaoPrestacaoServico.Prestador.CpfCnpj = new tcCpfCnpj();
+            infDeclaracaoPrestacaoServico.Prestador.CpfCnpj.ItemElementName = (ItemChoiceType)infDeclaracaoPrestacaoServiceV1.Prestador.CpfCnpj.ItemElementName;
+            infDeclaracaoPrestacaoServico.Prestador.CpfCnpj.Item = orig.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.Item;
+            infDeclaracaoPrestacaoServico.Prestador.InscricaoMunicipal = orig.EnviarLoteRpsEnvio.LoteRps.InscricaoMunicipal;
+
+            infDeclaracaoPrestacaoServico.Tomador = new tcDadosTomador();
+
+            tcDadosTomador tomadorSource = infDeclaracaoPrestacaoServico.Tomador;
+            nfsetipos.tcDadosTomador tomadorDest = infDeclaracaoPrestacaoServiceV1.Tomador;
+
+            if (tomadorDest.IdentificacaoTomador != null)
+            {
+                tomadorSource.IdentificacaoTomador = new tcIdentificacaoTomador();
+
+                if (tomadorDest.IdentificacaoTomador.CpfCnpj != null)
+                {
+                    tomadorSource.IdentificacaoTomador.CpfCnpj = new tcCpfCnpj();
+                    tomadorSource.IdentificacaoTomador.CpfCnpj.ItemElementName = (ItemChoiceType)tomadorDest.IdentificacaoTomador.CpfCnpj.ItemElementName;
+                    tomadorSource.IdentificacaoTomador.CpfCnpj.Item = tomadorDest.IdentificacaoTomador.CpfCnpj.Item;
+                }
+                tomadorSource.IdentificacaoTomador.InscricaoMunicipal = tomadorDest.IdentificacaoTomador.InscricaoMunicipal;
+            }
+            tomadorSource.RazaoSocial = tomadorDest.RazaoSocial;
+
+            if (serviceDest.ExigibilidadeISS == 4)
+            {
+                if (orig.ComplementoServicos[0].Servico.CodigoPais != null)
+                    serviceSource.CodigoPais = orig.ComplementoServicos[0].Servico.CodigoPais;
+            }
+
+            if (tomadorDest.Endereco != null)
+            {
+                tomadorSource.Endereco = new tcEndereco();
+                tomadorSource.Endereco.Endereco = tomadorDest.Endereco.Endereco;
+                tomadorSource.Endereco.Numero = tomadorDest.Endereco.Numero;
+                tomadorSource.Endereco.Complemento = tomadorDest.Endereco.Complemento;
+                tomadorSource.Endereco.Bairro = tomadorDest.Endereco.Bairro;
+                tomadorSource.Endereco.CodigoMunicipioSpecified = tomadorDest.Endereco.CodigoMunicipioSpecified;
+                tomadorSource.Endereco.CodigoMunicipio = tomadorDest.Endereco.CodigoMunicipio;
+                tomadorSource.Endereco.Uf = tomadorDest.Endereco.Uf;
+
+                if (tomadorDest.Endereco.Uf.Equals("EX", StringComparison.OrdinalIgnoreCase) && tomadorDest.Endereco.CodigoMunicipio.ToString().Equals("9999999"))
+                {
+                    tomadorSource.Endereco.CodigoPais = tomadorDest.Endereco.CodigoPais.ToString();
+                }
+
+                else
+                {
+                    tomadorSource.Endereco.CodigoPais = "1058";
+                }
+
+                tomadorSource.Endereco.Cep = tomadorDest.Endereco.Cep;
+            }
+
+            if (tomadorDest.Contato != null)
+            {
+                tomadorSource.Contato = new tcContato();
+                tomadorSource.Contato.Telefone = tomadorDest.Contato.Telefone;
+                tomadorSource.Contato.Email = tomadorDest.Contato.Email;
+            }
+
+            infDeclaracaoPrestacaoServico.Intermediario = null;
+            return gerarNfseEnvio;
+        }
+
+        public ConsultarLoteRpsEnvio ConverteConsultarLoteRpsEnvio(nfsetipos.BeltaroConsultarLoteRpsEnvio orig)
+        {
+            ConsultarLoteRpsEnvio dest = new ConsultarLoteRpsEnvio();
+
+            dest.Prestador = new tcIdentificacaoPrestador();
+            dest.Prestador.CpfCnpj = new tcCpfCnpj();
+            dest.Prestador.CpfCnpj.ItemElementName = (ItemChoiceType)orig.ConsultarLoteRpsEnvio.Prestador.CpfCnpj.ItemElementName;
+            dest.Prestador.CpfCnpj.Item = orig.ConsultarLoteRpsEnvio.Prestador.CpfCnpj.Item;
+            dest.Prestador.InscricaoMunicipal = orig.ConsultarLoteRpsEnvio.Prestador.InscricaoMunicipal;
+            dest.Protocolo = orig.ConsultarLoteRpsEnvio.Protocolo;
+
+            return dest;
+        }
+
+        public ConsultarNfseRpsEnvio ConverteConsultarNfseRpsEnvio(nfsetipos.BeltaroConsultarNfseRpsEnvio orig)
+        {
+            ConsultarNfseRpsEnvio dest = new ConsultarNfseRpsEnvio();
+
+            dest.Prestador = new tcIdentificacaoPrestador();
+            dest.Prestador.CpfCnpj = new tcCpfCnpj();
+            dest.Prestador.CpfCnpj.ItemElementName = (ItemChoiceType)orig.ConsultarNfseRpsEnvio.Prestador.CpfCnpj.ItemElementName;
+            dest.Prestador.CpfCnpj.Item = orig.ConsultarNfseRpsEnvio.Prestador.CpfCnpj.Item;
+            dest.Prestador.InscricaoMunicipal = orig.ConsultarNfseRpsEnvio.Prestador.InscricaoMunicipal;
+            dest.IdentificacaoRps = new tcIdentificacaoRps();
+            dest.IdentificacaoRps.Numero = orig.ConsultarNfseRpsEnvio.IdentificacaoRps.Numero;
+
+            if (!dest.IdentificacaoRps.Numero.Length.Equals(15))
+            {
+                dest.IdentificacaoRps.Numero = dest.IdentificacaoRps.Numero.PadLeft(11, '0');
+                DateTime date = new DateTime();
+                date = DateTime.Now;
+                string _year = date.Year.ToString();
+                dest.IdentificacaoRps.Numero = _year + dest.IdentificacaoRps.Numero;
+            }
+            dest.IdentificacaoRps.Serie = orig.ConsultarNfseRpsEnvio.IdentificacaoRps.Serie;
+            dest.IdentificacaoRps.Tipo = orig.ConsultarNfseRpsEnvio.IdentificacaoRps.Tipo;
+
+            return dest;
+        }
+
+        public ConsultarNfseFaixaEnvio ConverteConsultarNfseEnvio(nfsetipos.BeltaroConsultarNfseEnvio orig)
+        {
+            ConsultarNfseFaixaEnvio dest = new ConsultarNfseFaixaEnvio();
+
+            dest.Prestador = new tcIdentificacaoPrestador();
+            dest.Prestador.CpfCnpj = new tcCpfCnpj();
+            dest.Prestador.CpfCnpj.ItemElementName = (ItemChoiceType)orig.ConsultarNfseFaixaEnvio.Prestador.CpfCnpj.ItemElementName;
+            dest.Prestador.CpfCnpj.Item = orig.ConsultarNfseFaixaEnvio.Prestador.CpfCnpj.Item;
+            dest.Prestador.InscricaoMunicipal = orig.ConsultarNfseFaixaEnvio.Prestador.InscricaoMunicipal;
+
+            dest.Faixa = new ConsultarNfseFaixaEnvioFaixa();
+            dest.Faixa.NumeroNfseInicial = orig.ConsultarNfseFaixaEnvio.Faixa.NumeroNfseInicial;
+            dest.Faixa.NumeroNfseFinal = orig.ConsultarNfseFaixaEnvio.Faixa.NumeroNfseFinal;
+
+            dest.Pagina = orig.ConsultarNfseFaixaEnvio.Pagina;
+
+            return dest;
+        }
+
+        public nfse_futurize_202.CancelarNfseEnvio ConverteCancelarNfseEnvio(nfsetipos.BeltaroCancelarNfseEnvio orig)
+        {
+            CancelarNfseEnvio dest = new CancelarNfseEnvio();
+
+            dest.Pedido = new tcPedidoCancelamento();
+            dest.Pedido.InfPedidoCancelamento = new tcInfPedidoCancelamento();
+            dest.Pedido.InfPedidoCancelamento.Id = orig.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.Id;
+            dest.Pedido.InfPedidoCancelamento.IdentificacaoNfse = new tcIdentificacaoNfse();
+            dest.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CpfCnpj = new tcCpfCnpj();
+            dest.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CpfCnpj.ItemElementName = (ItemChoiceType)orig.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CpfCnpj.ItemElementName;
+            dest.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CpfCnpj.Item = orig.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CpfCnpj.Item;
+            dest.Pedido.InfPedidoCancelamento.IdentificacaoNfse.InscricaoMunicipal = orig.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.InscricaoMunicipal;
+            dest.Pedido.InfPedidoCancelamento.IdentificacaoNfse.Numero = orig.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.Numero;
+            dest.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CodigoMunicipio = orig.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CodigoMunicipio;
+
+            dest.Pedido.InfPedidoCancelamento.CodigoCancelamento = orig.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.CodigoCancelamento;
+            dest.Pedido.InfPedidoCancelamento.CodigoCancelamentoSpecified = true;
+
+            return dest;
+        }
+
+        private void ConverteListaMensagemRetorno(nfse_futurize_202.ListaMensagemRetorno orig, nfsetipos.ListaMensagemRetorno dest)
+        {
+            if (orig.MensagemRetorno == null || orig.MensagemRetorno.Length == 0)
+                return;
+            dest.MensagemRetorno = new nfsetipos.tcMensagemRetorno[orig.MensagemRetorno.Length];
+            for (int i = 0; i < orig.MensagemRetorno.Length; i++)
+            {
+                dest.MensagemRetorno[i] = new nfsetipos.tcMensagemRetorno();
+                dest.MensagemRetorno[i].Codigo = orig.MensagemRetorno[i].Codigo;
+                dest.MensagemRetorno[i].Mensagem = orig.MensagemRetorno[i].Mensagem;
+                dest.MensagemRetorno[i].Correcao = orig.MensagemRetorno[i].Correcao;
+            }
+        }
+
+        private void ConverteListaMensagemRetornoLote(nfse_futurize_202.ListaMensagemRetornoLote orig, nfsetipos.ListaMensagemRetornoLote dest)
+        {
+            if (orig.MensagemRetorno == null || orig.MensagemRetorno.Length == 0)
+                return;
+            dest.MensagemRetorno = new nfsetipos.tcMensagemRetornoLote[orig.MensagemRetorno.Length];
+            for (int i = 0; i < orig.MensagemRetorno.Length; i++)
+            {
+                dest.MensagemRetorno[i] = new nfsetipos.tcMensagemRetornoLote();
+                dest.MensagemRetorno[i].IdentificacaoRps = new nfsetipos.tcIdentificacaoRps();
+                dest.MensagemRetorno[i].IdentificacaoRps.Numero = orig.MensagemRetorno[i].IdentificacaoRps.Numero;
+                dest.MensagemRetorno[i].IdentificacaoRps.Serie = orig.MensagemRetorno[i].IdentificacaoRps.Serie;
+                dest.MensagemRetorno[i].IdentificacaoRps.Tipo = orig.MensagemRetorno[i].IdentificacaoRps.Tipo;
+                dest.MensagemRetorno[i].Codigo = orig.MensagemRetorno[i].Codigo;
+                dest.MensagemRetorno[i].Mensagem = orig.MensagemRetorno[i].Mensagem;
+            }
+        }
+
+        private void ConverteNfse(nfse_futurize_202.tcInfNfse nfseOrig, nfsetipos.tcInfNfse nfseDest)
+        {
+            nfseDest.Id = nfseOrig.Id;
+            nfseDest.Numero = nfseOrig.Numero;
+            nfseDest.CodigoVerificacao = nfseOrig.CodigoVerificacao;
+            nfseDest.DataEmissao = nfseOrig.DataEmissao;
+            nfseDest.NfseSubstituida = null;
+
+            nfseDest.OutrasInformacoes = null;
+
+
+            if (nfseOrig.ValoresNfse != null)
+            {
+                nfseDest.ValoresNfse = new nfsetipos.tcValoresNfse();
+                nfseDest.ValoresNfse.BaseCalculo = nfseOrig.ValoresNfse.BaseCalculo;
+                nfseDest.ValoresNfse.BaseCalculoSpecified = nfseOrig.ValoresNfse.BaseCalculoSpecified;
+                nfseDest.ValoresNfse.Aliquota = nfseOrig.ValoresNfse.Aliquota;
+                nfseDest.ValoresNfse.AliquotaSpecified = nfseOrig.ValoresNfse.AliquotaSpecified;
+                nfseDest.ValoresNfse.ValorIss = nfseOrig.ValoresNfse.ValorIss;
+                nfseDest.ValoresNfse.ValorIssSpecified = nfseOrig.ValoresNfse.ValorIssSpecified;
+                nfseDest.ValoresNfse.ValorLiquidoNfse = nfseOrig.ValoresNfse.ValorLiquidoNfse;
+            }
+
+            nfseDest.ValorCredito = nfseOrig.ValorCredito;
+            nfseDest.ValorCreditoSpecified = nfseOrig.ValorCreditoSpecified;
+
+            if (nfseOrig.PrestadorServico != null)
+            {
+                nfseDest.EnderecoPrestadorServico = new nfsetipos.tcEndereco();
+                nfseDest.EnderecoPrestadorServico.Endereco = nfseOrig.PrestadorServico.Endereco.Endereco;
+                nfseDest.EnderecoPrestadorServico.Numero = nfseOrig.PrestadorServico.Endereco.Numero;
+                nfseDest.EnderecoPrestadorServico.Complemento = nfseOrig.PrestadorServico.Endereco.Complemento;
+                nfseDest.EnderecoPrestadorServico.Bairro = nfseOrig.PrestadorServico.Endereco.Bairro;
+                nfseDest.EnderecoPrestadorServico.CodigoMunicipioSpecified = nfseOrig.PrestadorServico.Endereco.CodigoMunicipioSpecified;
+                nfseDest.EnderecoPrestadorServico.CodigoMunicipio = nfseOrig.PrestadorServico.Endereco.CodigoMunicipio;
+                nfseDest.EnderecoPrestadorServico.Uf = nfseOrig.PrestadorServico.Endereco.Uf;
+                nfseDest.EnderecoPrestadorServico.CodigoPais = int.Parse(nfseOrig.PrestadorServico.Endereco.CodigoPais);
+                nfseDest.EnderecoPrestadorServico.Cep = nfseOrig.PrestadorServico.Endereco.Cep;
+            }
+
+            if (nfseOrig.OrgaoGerador != null)
+            {
+                nfseDest.OrgaoGerador = new nfsetipos.tcIdentificacaoOrgaoGerador();
+                nfseDest.OrgaoGerador.CodigoMunicipio = nfseOrig.OrgaoGerador.CodigoMunicipio;
+                nfseDest.OrgaoGerador.Uf = nfseOrig.OrgaoGerador.Uf;
+            }
+
+            if (nfseOrig.DeclaracaoPrestacaoServico == null) return;
+
+            //Inicio_declaração_prestadora_serviço
+            nfseDest.DeclaracaoPrestacaoServico = new nfsetipos.tcDeclaracaoPrestacaoServico();
+            nfseDest.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico = new nfsetipos.tcInfDeclaracaoPrestacaoServico();
+
+            nfsetipos.tcInfDeclaracaoPrestacaoServico infDeclaracaoPrestacaoServico = nfseDest.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico;
+            tcInfDeclaracaoPrestacaoServico infDeclaracaoPrestacaoServicoOrigin = nfseOrig.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico;
+
+            infDeclaracaoPrestacaoServico.Rps = new nfsetipos.tcInfRps();
+            infDeclaracaoPrestacaoServico.Rps.IdentificacaoRps = new nfsetipos.tcIdentificacaoRps();
+            infDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Numero = infDeclaracaoPrestacaoServicoOrigin.Rps.IdentificacaoRps.Numero;
+            infDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Serie = infDeclaracaoPrestacaoServicoOrigin.Rps.IdentificacaoRps.Serie;
+            infDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Tipo = infDeclaracaoPrestacaoServicoOrigin.Rps.IdentificacaoRps.Tipo;
+            infDeclaracaoPrestacaoServico.Rps.DataEmissao = infDeclaracaoPrestacaoServicoOrigin.Rps.DataEmissao;
+            infDeclaracaoPrestacaoServico.Rps.Status = 1;
+            infDeclaracaoPrestacaoServico.Rps.RpsSubstituido = null;
+            infDeclaracaoPrestacaoServico.Competencia = infDeclaracaoPrestacaoServicoOrigin.Competencia;
+
+            if (infDeclaracaoPrestacaoServicoOrigin.Servico != null)
+            {
+                infDeclaracaoPrestacaoServico.Servico = new nfsetipos.tcDadosServico();
+
+                tcDadosServico serviceDestin = infDeclaracaoPrestacaoServicoOrigin.Servico;
+                nfsetipos.tcDadosServico serviceSource = infDeclaracaoPrestacaoServico.Servico;
+
+                if (serviceDestin.Valores != null)
+                {
+                    infDeclaracaoPrestacaoServico.Servico.Valores = new nfsetipos.tcValoresDeclaracaoServico();
+
+                    tcValoresDeclaracaoServico serviceValoreOrigin = serviceDestin.Valores;
+                    nfsetipos.tcValoresDeclaracaoServico serviceValoresDestin = serviceSource.Valores;
+
+                    serviceValoresDestin.ValorServicos = serviceValoreOrigin.ValorServicos;
+                    serviceValoresDestin.ValorDeducoesSpecified = serviceValoreOrigin.ValorDeducoesSpecified;
+                    serviceValoresDestin.ValorDeducoes = serviceValoreOrigin.ValorDeducoes;
+                    serviceValoresDestin.ValorPisSpecified = serviceValoreOrigin.ValorPisSpecified;
+                    serviceValoresDestin.ValorPis = serviceValoreOrigin.ValorPis;
+                    serviceValoresDestin.ValorCofinsSpecified = serviceValoreOrigin.ValorCofinsSpecified;
+                    serviceValoresDestin.ValorCofins = serviceValoreOrigin.ValorCofins;
+                    serviceValoresDestin.ValorInssSpecified = serviceValoreOrigin.ValorInssSpecified;
+                    serviceValoresDestin.ValorInss = serviceValoreOrigin.ValorInss;
+                    serviceValoresDestin.ValorIrSpecified = serviceValoreOrigin.ValorIrSpecified;
+                    serviceValoresDestin.ValorIr = serviceValoreOrigin.ValorIr;
+                    serviceValoresDestin.ValorCsllSpecified = serviceValoreOrigin.ValorCsllSpecified;
+                    serviceValoresDestin.ValorCsll = serviceValoreOrigin.ValorCsll;
+                    serviceValoresDestin.OutrasRetencoesSpecified = serviceValoreOrigin.OutrasRetencoesSpecified;
+                    serviceValoresDestin.OutrasRetencoes = serviceValoreOrigin.OutrasRetencoes;
+                    serviceValoresDestin.ValorIssSpecified = serviceValoreOrigin.ValorIssSpecified;
+                    serviceValoresDestin.ValorIss = serviceValoreOrigin.ValorIss;
+                    serviceValoresDestin.AliquotaSpecified = serviceValoreOrigin.AliquotaSpecified;
+                    serviceValoresDestin.Aliquota = serviceValoreOrigin.Aliquota;
+                    serviceValoresDestin.DescontoIncondicionadoSpecified = serviceValoreOrigin.DescontoIncondicionadoSpecified;
+                    serviceValoresDestin.DescontoIncondicionado = serviceValoreOrigin.DescontoIncondicionado;
+                    serviceValoresDestin.DescontoCondicionadoSpecified = serviceValoreOrigin.DescontoCondicionadoSpecified;
+                    serviceValoresDestin.DescontoCondicionado = serviceValoreOrigin.DescontoCondicionado;
+                }
+
+                serviceSource.IssRetido = serviceDestin.IssRetido;
+                serviceSource.ResponsavelRetencaoSpecified = serviceDestin.ResponsavelRetencaoSpecified;
+                serviceSource.ResponsavelRetencao = serviceDestin.ResponsavelRetencao;
+                serviceSource.ItemListaServico = serviceDestin.ItemListaServico;
+                serviceSource.CodigoCnaeSpecified = serviceDestin.CodigoCnaeSpecified;
+                serviceSource.CodigoCnae = serviceDestin.CodigoCnae;
+                serviceSource.CodigoTributacaoMunicipio = serviceDestin.CodigoTributacaoMunicipio;
+                serviceSource.Discriminacao = serviceDestin.Discriminacao;
+                serviceSource.CodigoMunicipio = serviceDestin.CodigoMunicipio;
+                serviceSource.CodigoPais = serviceDestin.CodigoPais;
+                serviceSource.ExigibilidadeISS = serviceDestin.ExigibilidadeISS;
+                serviceSource.MunicipioIncidenciaSpecified = serviceDestin.MunicipioIncidenciaSpecified;
+                serviceSource.MunicipioIncidencia = serviceDestin.MunicipioIncidencia;
+                serviceSource.NumeroProcesso = serviceDestin.NumeroProcesso;
+            }
+
+            if (infDeclaracaoPrestacaoServicoOrigin.Prestador != null)
+            {
+                infDeclaracaoPrestacaoServico.Prestador = new nfsetipos.tcIdentificacaoPrestador();
+                infDeclaracaoPrestacaoServico.Prestador.CpfCnpj = new nfsetipos.tcCpfCnpj();
+                infDeclaracaoPrestacaoServico.Prestador.CpfCnpj.ItemElementName = nfsetipos.ItemChoiceType.Cpf;
+                infDeclaracaoPrestacaoServico.Prestador.CpfCnpj.Item = infDeclaracaoPrestacaoServicoOrigin.Prestador.CpfCnpj.Item;
+                infDeclaracaoPrestacaoServico.Prestador.InscricaoMunicipal = infDeclaracaoPrestacaoServicoOrigin.Prestador.InscricaoMunicipal;
+            }
+
+            if (infDeclaracaoPrestacaoServicoOrigin.Tomador != null)
+            {
+                infDeclaracaoPrestacaoServico.Tomador = new nfsetipos.tcDadosTomador();
+                infDeclaracaoPrestacaoServico.Tomador.IdentificacaoTomador = new nfsetipos.tcIdentificacaoTomador();
+                infDeclaracaoPrestacaoServico.Tomador.IdentificacaoTomador.CpfCnpj = new nfsetipos.tcCpfCnpj();
+                infDeclaracaoPrestacaoServico.Tomador.IdentificacaoTomador.CpfCnpj.ItemElementName = (nfsetipos.ItemChoiceType)infDeclaracaoPrestacaoServicoOrigin.Tomador.IdentificacaoTomador.CpfCnpj.ItemElementName;
+                infDeclaracaoPrestacaoServico.Tomador.IdentificacaoTomador.CpfCnpj.Item = infDeclaracaoPrestacaoServicoOrigin.Tomador.IdentificacaoTomador.CpfCnpj.Item;
+                infDeclaracaoPrestacaoServico.Tomador.IdentificacaoTomador.InscricaoMunicipal = infDeclaracaoPrestacaoServicoOrigin.Tomador.IdentificacaoTomador.InscricaoMunicipal;
+
+                infDeclaracaoPrestacaoServico.Tomador.RazaoSocial = infDeclaracaoPrestacaoServicoOrigin.Tomador.RazaoSocial;
+
+                if (infDeclaracaoPrestacaoServicoOrigin.Tomador.Endereco != null)
+                {
+                    infDeclaracaoPrestacaoServico.Tomador.Endereco = new nfsetipos.tcEndereco();
+                    infDeclaracaoPrestacaoServico.Tomador.Endereco.Endereco = infDeclaracaoPrestacaoServicoOrigin.Tomador.Endereco.Endereco;
+                    infDeclaracaoPrestacaoServico.Tomador.Endereco.Numero = infDeclaracaoPrestacaoServicoOrigin.Tomador.Endereco.Numero;
+                    infDeclaracaoPrestacaoServico.Tomador.Endereco.Complemento = infDeclaracaoPrestacaoServicoOrigin.Tomador.Endereco.Complemento;
+                    infDeclaracaoPrestacaoServico.Tomador.Endereco.Bairro = infDeclaracaoPrestacaoServicoOrigin.Tomador.Endereco.Bairro;
+                    infDeclaracaoPrestacaoServico.Tomador.Endereco.CodigoMunicipioSpecified = infDeclaracaoPrestacaoServicoOrigin.Tomador.Endereco.CodigoMunicipioSpecified;
+                    infDeclaracaoPrestacaoServico.Tomador.Endereco.CodigoMunicipio = infDeclaracaoPrestacaoServicoOrigin.Tomador.Endereco.CodigoMunicipio;
+                    infDeclaracaoPrestacaoServico.Tomador.Endereco.Uf = infDeclaracaoPrestacaoServicoOrigin.Tomador.Endereco.Uf;
+                    infDeclaracaoPrestacaoServico.Tomador.Endereco.CodigoPais = int.Parse(infDeclaracaoPrestacaoServicoOrigin.Tomador.Endereco.CodigoPais);
+                    infDeclaracaoPrestacaoServico.Tomador.Endereco.Cep = infDeclaracaoPrestacaoServicoOrigin.Tomador.Endereco.Cep.ToString();
+                }
+
+                if (infDeclaracaoPrestacaoServicoOrigin.Tomador.Contato != null)
+                {
+                    infDeclaracaoPrestacaoServico.Tomador.Contato = new nfsetipos.tcContato();
+                    infDeclaracaoPrestacaoServico.Tomador.Contato.Email = infDeclaracaoPrestacaoServicoOrigin.Tomador.Contato.Email;
+                    infDeclaracaoPrestacaoServico.Tomador.Contato.Telefone = infDeclaracaoPrestacaoServicoOrigin.Tomador.Contato.Telefone;
+                }
+            }
+
+            infDeclaracaoPrestacaoServico.Intermediario = null;
+            infDeclaracaoPrestacaoServico.ConstrucaoCivil = null;
+            infDeclaracaoPrestacaoServico.RegimeEspecialTributacaoSpecified = infDeclaracaoPrestacaoServicoOrigin.RegimeEspecialTributacaoSpecified;
+            infDeclaracaoPrestacaoServico.RegimeEspecialTributacao = infDeclaracaoPrestacaoServicoOrigin.RegimeEspecialTributacao;
+            infDeclaracaoPrestacaoServico.OptanteSimplesNacional = infDeclaracaoPrestacaoServicoOrigin.OptanteSimplesNacional;
+            infDeclaracaoPrestacaoServico.IncentivoFiscal = infDeclaracaoPrestacaoServicoOrigin.IncentivoFiscal;
+        }
+    }
+}
