@@ -312,7 +312,7 @@ namespace plugins
 
         private string MontaRetCancelamento(string respPrefeitura, nfsetipos.BeltaroCancelarNfseEnvio envio)
         {
-            string sNumeroNfse = FunGenericas.retornaNumeroNfse(envio.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.Numero);
+            string sNumeroNfse = retornaNumeroNfse(envio.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.Numero);
             string sCNPJ = envio.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CpfCnpj.Item;
             string sDataHora = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss");
             string sNumero = "";
