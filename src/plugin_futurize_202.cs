@@ -128,6 +128,7 @@ namespace plugins
                 sRetorno = sRetorno.Replace("&gt;", ">");
 
                 Log.WriteLine("RESPOSTA\r\n" + sRetorno);
+                resposta = sRetorno;
             }
 
         }
@@ -228,6 +229,7 @@ namespace plugins
             sRetorno = sRetorno.Replace("&gt;", ">");
 
             Log.WriteLine("RESPOSTA\r\n" + sRetorno);
+            resposta = sRetorno;
         }
 
         private String Transmite(string url, X509Certificate2 certificado, string operacao, string xml)
