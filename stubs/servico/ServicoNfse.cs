@@ -96,6 +96,7 @@ namespace servico
         private string Consulta(string operacao, XmlElement pedido)
         {
             string cnpj = Texto(pedido, "Prestador", "CpfCnpj");
+            string rps = Rps(pedido);
             string inicial = Texto(pedido, "Faixa", "NumeroNfseInicial");
             string final = Texto(pedido, "Faixa", "NumeroNfseFinal");
             string lista = "";
@@ -105,9 +106,7 @@ namespace servico
                 bool encontrada;
                 if (operacao == "ConsultarNfsePorRps")
                 {
-                    encontrada = Texto(compNfse, "IdentificacaoRps", "Numero") == Texto(pedido, "IdentificacaoRps", "Numero")
-                        && Texto(compNfse, "IdentificacaoRps", "Serie") == Texto(pedido, "IdentificacaoRps", "Serie")
-                        && Texto(compNfse, "IdentificacaoRps", "Tipo") == Texto(pedido, "IdentificacaoRps", "Tipo");
+                    encontrada = Rps(compNfse) == rps;
                 }
                 else if (operacao == "ConsultarLoteRps")
                 {
@@ -145,6 +144,12 @@ namespace servico
         {
             return "<ListaMensagemRetorno><MensagemRetorno><Codigo>" + codigo + "</Codigo><Mensagem>" + mensagem
                 + "</Mensagem><Correcao>" + correcao + "</Correcao></MensagemRetorno></ListaMensagemRetorno>";
+        }
+
+        /// <summary>Número, série e tipo da IdentificacaoRps dentro de no.</summary>
+        private static string Rps(XmlElement no)
+        {
+            return Texto(no, "IdentificacaoRps", "Numero") + "|" + Texto(no, "IdentificacaoRps", "Serie") + "|" + Texto(no, "IdentificacaoRps", "Tipo");
         }
 
         /// <summary>Texto do filho do primeiro elemento com esse nome dentro de no ("" quando não há).</summary>
