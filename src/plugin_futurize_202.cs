@@ -81,8 +81,8 @@ namespace plugins
                 #region busca informações do arquivo de controle
                 string sLinha = "";
                 sLinha = file.ReadLine();
-                string[] sValores = sLinha.Split('|');
                 file.Close();
+                string[] sValores = sLinha.Split('|');
                 #endregion
                 nfsetipos.BeltaroConsultarNfseRpsEnvio envioConsultar = new nfsetipos.BeltaroConsultarNfseRpsEnvio();
                 envioConsultar.ConsultarNfseRpsEnvio = new nfsetipos.ConsultarNfseRpsEnvio();
@@ -159,16 +159,16 @@ namespace plugins
                 sRetorno = sRetorno.Replace("&lt;", "<").Replace("&gt;", ">");
             }
 
-            int nIndex = sRetorno.IndexOf("<ConsultarNfseRpsResposta");
-            sRetorno = sRetorno.Substring(nIndex);
-            int ultimo = sRetorno.LastIndexOf("</ConsultarNfseRpsResposta>") + 27;
-            sRetorno = sRetorno.Substring(0, ultimo);
-
-
-            Log.WriteLine("RESPOSTA TRATADA\r\n" + sRetorno);
-
             try
             {
+                int nIndex = sRetorno.IndexOf("<ConsultarNfseRpsResposta");
+                sRetorno = sRetorno.Substring(nIndex);
+                int ultimo = sRetorno.LastIndexOf("</ConsultarNfseRpsResposta>") + 27;
+                sRetorno = sRetorno.Substring(0, ultimo);
+
+
+                Log.WriteLine("RESPOSTA TRATADA\r\n" + sRetorno);
+
                 XmlDocument docResult = new XmlDocument();
                 XmlNodeList messageAll = null;
 
@@ -188,9 +188,9 @@ namespace plugins
                     string erro = "";
                     foreach (XmlNode item in mensagemErro)
                     {
-                        erro = erro + "<MensagemRetorno><Codigo>" + item.ChildNodes.Item(0).InnerText
-                        + "</Codigo><Mensagem>" + item.ChildNodes.Item(1).InnerText + "</Mensagem><Correcao>"
-                        + item.ChildNodes.Item(2).InnerText + "</Correcao></MensagemRetorno>";
+                        erro = erro + "<MensagemRetorno><Codigo>" + System.Security.SecurityElement.Escape(item.ChildNodes.Item(0).InnerText)
+                        + "</Codigo><Mensagem>" + System.Security.SecurityElement.Escape(item.ChildNodes.Item(1).InnerText) + "</Mensagem><Correcao>"
+                        + (item.ChildNodes.Item(2) != null ? System.Security.SecurityElement.Escape(item.ChildNodes.Item(2).InnerText) : "") + "</Correcao></MensagemRetorno>";
                     }
                     resposta = "<ConsultarNfseRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\">"
                     + "<ListaMensagemRetorno>" + erro + "</ListaMensagemRetorno></ConsultarNfseRpsResposta>";
@@ -201,7 +201,7 @@ namespace plugins
                 Log.WriteLine("Nota com erro 2: catch");
                 resposta = "<ConsultarNfseRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaMensagemRetorno>"
                 + "<MensagemRetorno><Codigo>E99</Codigo><Mensagem>Erro de exceção no plugin</Mensagem><Correcao>"
-                + e.ToString() + "</Correcao></MensagemRetorno>"
+                + System.Security.SecurityElement.Escape(e.ToString()) + "</Correcao></MensagemRetorno>"
                 + "</ListaMensagemRetorno></ConsultarNfseRpsResposta>";
             }
 
@@ -1051,7 +1051,7 @@ namespace plugins
             {
                 infDeclaracaoPrestacaoServico.Prestador = new nfsetipos.tcIdentificacaoPrestador();
                 infDeclaracaoPrestacaoServico.Prestador.CpfCnpj = new nfsetipos.tcCpfCnpj();
-                infDeclaracaoPrestacaoServico.Prestador.CpfCnpj.ItemElementName = nfsetipos.ItemChoiceType.Cpf;
+                infDeclaracaoPrestacaoServico.Prestador.CpfCnpj.ItemElementName = (nfsetipos.ItemChoiceType)infDeclaracaoPrestacaoServicoOrigin.Prestador.CpfCnpj.ItemElementName;
                 infDeclaracaoPrestacaoServico.Prestador.CpfCnpj.Item = infDeclaracaoPrestacaoServicoOrigin.Prestador.CpfCnpj.Item;
                 infDeclaracaoPrestacaoServico.Prestador.InscricaoMunicipal = infDeclaracaoPrestacaoServicoOrigin.Prestador.InscricaoMunicipal;
             }

@@ -90,7 +90,7 @@ public class ConsultaTests : IClassFixture<ServicoFixture>
         plugin.BeltaroConsultarNfseRps(PedidoRps("202600000000003"), url, null, ref resposta);
 
         Assert.Equal("<ConsultarNfseRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaMensagemRetorno><MensagemRetorno><Codigo>E4</Codigo>"
-            + "<Mensagem>RPS não encontrado</Mensagem><Correcao>Confira o número, a série e o tipo do RPS e o prestador</Correcao></MensagemRetorno>"
+            + "<Mensagem>RPS não encontrado</Mensagem><Correcao></Correcao></MensagemRetorno>"
             + "</ListaMensagemRetorno></ConsultarNfseRpsResposta>", resposta);
     }
 

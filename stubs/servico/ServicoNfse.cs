@@ -128,7 +128,7 @@ namespace servico
 
             if (operacao == "ConsultarNfsePorRps")
                 return "<ConsultarNfseRpsResposta xmlns=\"" + NS + "\">"
-                    + (lista != "" ? lista : Erro("E4", "RPS não encontrado", "Confira o número, a série e o tipo do RPS e o prestador"))
+                    + (lista != "" ? lista : Erro("E4", "RPS não encontrado", null))
                     + "</ConsultarNfseRpsResposta>";
             if (operacao == "ConsultarLoteRps")
                 return "<ConsultarLoteRpsResposta xmlns=\"" + NS + "\">"
@@ -140,10 +140,11 @@ namespace servico
                 + "</ConsultarNfseFaixaResposta>";
         }
 
+        /// <summary>A lista com uma mensagem de retorno; a Correcao, opcional no esquema, só vai quando há.</summary>
         private static string Erro(string codigo, string mensagem, string correcao)
         {
             return "<ListaMensagemRetorno><MensagemRetorno><Codigo>" + codigo + "</Codigo><Mensagem>" + mensagem
-                + "</Mensagem><Correcao>" + correcao + "</Correcao></MensagemRetorno></ListaMensagemRetorno>";
+                + "</Mensagem>" + (correcao == null ? "" : "<Correcao>" + correcao + "</Correcao>") + "</MensagemRetorno></ListaMensagemRetorno>";
         }
 
         /// <summary>Número, série e tipo da IdentificacaoRps dentro de no.</summary>
