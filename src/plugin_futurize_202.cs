@@ -468,146 +468,146 @@ namespace plugins
                 tcLoteRps.ListaRps[nCont] = new tcDeclaracaoPrestacaoServico();
                 tcLoteRps.ListaRps[nCont].InfDeclaracaoPrestacaoServico = new tcInfDeclaracaoPrestacaoServico();
 
-                tcInfDeclaracaoPrestacaoServico sourceInfDeclaracaoPrestacaoServico = tcLoteRps.ListaRps[nCont].InfDeclaracaoPrestacaoServico;
-                nfsetipos.tcInfDeclaracaoPrestacaoServico destInfDeclaracaoPrestacaoServico = tcLoteRpsEnvio.ListaRps[nCont].InfDeclaracaoPrestacaoServico;
+                tcInfDeclaracaoPrestacaoServico destInfDeclaracaoPrestacaoServico = tcLoteRps.ListaRps[nCont].InfDeclaracaoPrestacaoServico;
+                nfsetipos.tcInfDeclaracaoPrestacaoServico origInfDeclaracaoPrestacaoServico = tcLoteRpsEnvio.ListaRps[nCont].InfDeclaracaoPrestacaoServico;
 
-                sourceInfDeclaracaoPrestacaoServico.Rps = new tcInfRps();
+                destInfDeclaracaoPrestacaoServico.Rps = new tcInfRps();
 
-                tcInfRps destinfRps = sourceInfDeclaracaoPrestacaoServico.Rps;
-                nfsetipos.tcInfRps soorceInfRps = destInfDeclaracaoPrestacaoServico.Rps;
+                tcInfRps destInfRps = destInfDeclaracaoPrestacaoServico.Rps;
+                nfsetipos.tcInfRps origInfRps = origInfDeclaracaoPrestacaoServico.Rps;
 
-                sourceInfDeclaracaoPrestacaoServico.Competencia = destInfDeclaracaoPrestacaoServico.Competencia;
+                destInfDeclaracaoPrestacaoServico.Competencia = origInfDeclaracaoPrestacaoServico.Competencia;
 
-                sourceInfDeclaracaoPrestacaoServico.Servico = new tcDadosServico();
+                destInfDeclaracaoPrestacaoServico.Servico = new tcDadosServico();
 
-                tcDadosServico destsourceServico = sourceInfDeclaracaoPrestacaoServico.Servico;
-                nfsetipos.tcDadosServico soorceServico = destInfDeclaracaoPrestacaoServico.Servico;
+                tcDadosServico destServico = destInfDeclaracaoPrestacaoServico.Servico;
+                nfsetipos.tcDadosServico origServico = origInfDeclaracaoPrestacaoServico.Servico;
 
-                destinfRps.Id = soorceInfRps.Id;
-                destinfRps.IdentificacaoRps = new tcIdentificacaoRps();
-                destinfRps.IdentificacaoRps.Numero = soorceInfRps.IdentificacaoRps.Numero;
-                destinfRps.IdentificacaoRps.Serie = soorceInfRps.IdentificacaoRps.Serie;
-                destinfRps.IdentificacaoRps.Tipo = soorceInfRps.IdentificacaoRps.Tipo;
-                destinfRps.DataEmissao = soorceInfRps.DataEmissao;
-                destinfRps.Status = soorceInfRps.Status;
-                destinfRps.RpsSubstituido = null;
+                destInfRps.Id = origInfRps.Id;
+                destInfRps.IdentificacaoRps = new tcIdentificacaoRps();
+                destInfRps.IdentificacaoRps.Numero = origInfRps.IdentificacaoRps.Numero;
+                destInfRps.IdentificacaoRps.Serie = origInfRps.IdentificacaoRps.Serie;
+                destInfRps.IdentificacaoRps.Tipo = origInfRps.IdentificacaoRps.Tipo;
+                destInfRps.DataEmissao = origInfRps.DataEmissao;
+                destInfRps.Status = origInfRps.Status;
+                destInfRps.RpsSubstituido = null;
 
-                sourceInfDeclaracaoPrestacaoServico.RegimeEspecialTributacaoSpecified = destInfDeclaracaoPrestacaoServico.RegimeEspecialTributacaoSpecified;
-                sourceInfDeclaracaoPrestacaoServico.RegimeEspecialTributacao = destInfDeclaracaoPrestacaoServico.RegimeEspecialTributacao;
-                sourceInfDeclaracaoPrestacaoServico.OptanteSimplesNacional = destInfDeclaracaoPrestacaoServico.OptanteSimplesNacional;
-                sourceInfDeclaracaoPrestacaoServico.IncentivoFiscal = destInfDeclaracaoPrestacaoServico.IncentivoFiscal;
+                destInfDeclaracaoPrestacaoServico.RegimeEspecialTributacaoSpecified = origInfDeclaracaoPrestacaoServico.RegimeEspecialTributacaoSpecified;
+                destInfDeclaracaoPrestacaoServico.RegimeEspecialTributacao = origInfDeclaracaoPrestacaoServico.RegimeEspecialTributacao;
+                destInfDeclaracaoPrestacaoServico.OptanteSimplesNacional = origInfDeclaracaoPrestacaoServico.OptanteSimplesNacional;
+                destInfDeclaracaoPrestacaoServico.IncentivoFiscal = origInfDeclaracaoPrestacaoServico.IncentivoFiscal;
 
-                destsourceServico.Valores = new tcValoresDeclaracaoServico();
+                destServico.Valores = new tcValoresDeclaracaoServico();
 
-                tcValoresDeclaracaoServico destValoresDeclaracaoServico = destsourceServico.Valores;
-                nfsetipos.tcValoresDeclaracaoServico soorceValoresDeclaracaoServico = soorceServico.Valores;
+                tcValoresDeclaracaoServico destValoresDeclaracaoServico = destServico.Valores;
+                nfsetipos.tcValoresDeclaracaoServico origValoresDeclaracaoServico = origServico.Valores;
 
-                destValoresDeclaracaoServico.ValorServicos = soorceValoresDeclaracaoServico.ValorServicos;
-                destValoresDeclaracaoServico.ValorDeducoes = soorceValoresDeclaracaoServico.ValorDeducoes;
-                destValoresDeclaracaoServico.ValorDeducoesSpecified = soorceValoresDeclaracaoServico.ValorDeducoesSpecified;
-                destValoresDeclaracaoServico.ValorPis = soorceValoresDeclaracaoServico.ValorPis;
-                destValoresDeclaracaoServico.ValorPisSpecified = soorceValoresDeclaracaoServico.ValorPisSpecified;
-                destValoresDeclaracaoServico.ValorCofins = soorceValoresDeclaracaoServico.ValorCofins;
-                destValoresDeclaracaoServico.ValorCofinsSpecified = soorceValoresDeclaracaoServico.ValorCofinsSpecified;
-                destValoresDeclaracaoServico.ValorInss = soorceValoresDeclaracaoServico.ValorInss;
-                destValoresDeclaracaoServico.ValorInssSpecified = soorceValoresDeclaracaoServico.ValorInssSpecified;
-                destValoresDeclaracaoServico.ValorIr = soorceValoresDeclaracaoServico.ValorIr;
-                destValoresDeclaracaoServico.ValorIrSpecified = soorceValoresDeclaracaoServico.ValorIrSpecified;
-                destValoresDeclaracaoServico.ValorCsll = soorceValoresDeclaracaoServico.ValorCsll;
-                destValoresDeclaracaoServico.ValorCsllSpecified = soorceValoresDeclaracaoServico.ValorCsllSpecified;
-                destValoresDeclaracaoServico.OutrasRetencoes = soorceValoresDeclaracaoServico.OutrasRetencoes;
-                destValoresDeclaracaoServico.OutrasRetencoesSpecified = soorceValoresDeclaracaoServico.OutrasRetencoesSpecified;
-                destValoresDeclaracaoServico.ValorIss = soorceValoresDeclaracaoServico.ValorIss;
-                destValoresDeclaracaoServico.ValorIssSpecified = soorceValoresDeclaracaoServico.ValorIssSpecified;
-                destValoresDeclaracaoServico.Aliquota = soorceValoresDeclaracaoServico.Aliquota;
-                destValoresDeclaracaoServico.AliquotaSpecified = soorceValoresDeclaracaoServico.AliquotaSpecified;
-                destValoresDeclaracaoServico.DescontoIncondicionado = soorceValoresDeclaracaoServico.DescontoIncondicionado;
-                destValoresDeclaracaoServico.DescontoIncondicionadoSpecified = soorceValoresDeclaracaoServico.DescontoIncondicionadoSpecified;
-                destValoresDeclaracaoServico.DescontoCondicionado = soorceValoresDeclaracaoServico.DescontoCondicionado;
-                destValoresDeclaracaoServico.DescontoCondicionadoSpecified = soorceValoresDeclaracaoServico.DescontoCondicionadoSpecified;
+                destValoresDeclaracaoServico.ValorServicos = origValoresDeclaracaoServico.ValorServicos;
+                destValoresDeclaracaoServico.ValorDeducoes = origValoresDeclaracaoServico.ValorDeducoes;
+                destValoresDeclaracaoServico.ValorDeducoesSpecified = origValoresDeclaracaoServico.ValorDeducoesSpecified;
+                destValoresDeclaracaoServico.ValorPis = origValoresDeclaracaoServico.ValorPis;
+                destValoresDeclaracaoServico.ValorPisSpecified = origValoresDeclaracaoServico.ValorPisSpecified;
+                destValoresDeclaracaoServico.ValorCofins = origValoresDeclaracaoServico.ValorCofins;
+                destValoresDeclaracaoServico.ValorCofinsSpecified = origValoresDeclaracaoServico.ValorCofinsSpecified;
+                destValoresDeclaracaoServico.ValorInss = origValoresDeclaracaoServico.ValorInss;
+                destValoresDeclaracaoServico.ValorInssSpecified = origValoresDeclaracaoServico.ValorInssSpecified;
+                destValoresDeclaracaoServico.ValorIr = origValoresDeclaracaoServico.ValorIr;
+                destValoresDeclaracaoServico.ValorIrSpecified = origValoresDeclaracaoServico.ValorIrSpecified;
+                destValoresDeclaracaoServico.ValorCsll = origValoresDeclaracaoServico.ValorCsll;
+                destValoresDeclaracaoServico.ValorCsllSpecified = origValoresDeclaracaoServico.ValorCsllSpecified;
+                destValoresDeclaracaoServico.OutrasRetencoes = origValoresDeclaracaoServico.OutrasRetencoes;
+                destValoresDeclaracaoServico.OutrasRetencoesSpecified = origValoresDeclaracaoServico.OutrasRetencoesSpecified;
+                destValoresDeclaracaoServico.ValorIss = origValoresDeclaracaoServico.ValorIss;
+                destValoresDeclaracaoServico.ValorIssSpecified = origValoresDeclaracaoServico.ValorIssSpecified;
+                destValoresDeclaracaoServico.Aliquota = origValoresDeclaracaoServico.Aliquota;
+                destValoresDeclaracaoServico.AliquotaSpecified = origValoresDeclaracaoServico.AliquotaSpecified;
+                destValoresDeclaracaoServico.DescontoIncondicionado = origValoresDeclaracaoServico.DescontoIncondicionado;
+                destValoresDeclaracaoServico.DescontoIncondicionadoSpecified = origValoresDeclaracaoServico.DescontoIncondicionadoSpecified;
+                destValoresDeclaracaoServico.DescontoCondicionado = origValoresDeclaracaoServico.DescontoCondicionado;
+                destValoresDeclaracaoServico.DescontoCondicionadoSpecified = origValoresDeclaracaoServico.DescontoCondicionadoSpecified;
 
-                destsourceServico.IssRetido = soorceServico.IssRetido;
-                destsourceServico.ResponsavelRetencao = soorceServico.ResponsavelRetencao;
-                destsourceServico.ItemListaServico = soorceServico.ItemListaServico;
-                destsourceServico.CodigoCnaeSpecified = soorceServico.CodigoCnaeSpecified;
-                destsourceServico.CodigoCnae = soorceServico.CodigoCnae;
-                destsourceServico.CodigoTributacaoMunicipio = soorceServico.CodigoTributacaoMunicipio;
-                destsourceServico.Discriminacao = soorceServico.Discriminacao;
-                destsourceServico.CodigoMunicipio = soorceServico.CodigoMunicipio;
-                destsourceServico.CodigoPais = soorceServico.CodigoPais;
-                destsourceServico.ExigibilidadeISS = soorceServico.ExigibilidadeISS;
-                destsourceServico.MunicipioIncidenciaSpecified = false;
+                destServico.IssRetido = origServico.IssRetido;
+                destServico.ResponsavelRetencao = origServico.ResponsavelRetencao;
+                destServico.ItemListaServico = origServico.ItemListaServico;
+                destServico.CodigoCnaeSpecified = origServico.CodigoCnaeSpecified;
+                destServico.CodigoCnae = origServico.CodigoCnae;
+                destServico.CodigoTributacaoMunicipio = origServico.CodigoTributacaoMunicipio;
+                destServico.Discriminacao = origServico.Discriminacao;
+                destServico.CodigoMunicipio = origServico.CodigoMunicipio;
+                destServico.CodigoPais = origServico.CodigoPais;
+                destServico.ExigibilidadeISS = origServico.ExigibilidadeISS;
+                destServico.MunicipioIncidenciaSpecified = false;
 
-                if (soorceServico.ExigibilidadeISS == 1 || soorceServico.ExigibilidadeISS == 6 || soorceServico.ExigibilidadeISS == 7)
+                if (origServico.ExigibilidadeISS == 1 || origServico.ExigibilidadeISS == 6 || origServico.ExigibilidadeISS == 7)
                 {
-                    destsourceServico.MunicipioIncidenciaSpecified = true;
-                    destsourceServico.MunicipioIncidencia = soorceServico.CodigoMunicipio;
+                    destServico.MunicipioIncidenciaSpecified = true;
+                    destServico.MunicipioIncidencia = origServico.CodigoMunicipio;
                 }
 
-                destsourceServico.NumeroProcesso = soorceServico.NumeroProcesso;
+                destServico.NumeroProcesso = origServico.NumeroProcesso;
 
-                sourceInfDeclaracaoPrestacaoServico.Prestador = new tcIdentificacaoPrestador();
-                sourceInfDeclaracaoPrestacaoServico.Prestador.CpfCnpj = new tcCpfCnpj();
-                sourceInfDeclaracaoPrestacaoServico.Prestador.CpfCnpj.ItemElementName = (ItemChoiceType)destInfDeclaracaoPrestacaoServico.Prestador.CpfCnpj.ItemElementName;
-                sourceInfDeclaracaoPrestacaoServico.Prestador.CpfCnpj.Item = destInfDeclaracaoPrestacaoServico.Prestador.CpfCnpj.Item;
-                sourceInfDeclaracaoPrestacaoServico.Prestador.InscricaoMunicipal = destInfDeclaracaoPrestacaoServico.Prestador.InscricaoMunicipal;
+                destInfDeclaracaoPrestacaoServico.Prestador = new tcIdentificacaoPrestador();
+                destInfDeclaracaoPrestacaoServico.Prestador.CpfCnpj = new tcCpfCnpj();
+                destInfDeclaracaoPrestacaoServico.Prestador.CpfCnpj.ItemElementName = (ItemChoiceType)origInfDeclaracaoPrestacaoServico.Prestador.CpfCnpj.ItemElementName;
+                destInfDeclaracaoPrestacaoServico.Prestador.CpfCnpj.Item = origInfDeclaracaoPrestacaoServico.Prestador.CpfCnpj.Item;
+                destInfDeclaracaoPrestacaoServico.Prestador.InscricaoMunicipal = origInfDeclaracaoPrestacaoServico.Prestador.InscricaoMunicipal;
 
                 // tomador
 
-                tcDadosTomador destinfTomador = sourceInfDeclaracaoPrestacaoServico.Tomador = new tcDadosTomador();
-                nfsetipos.tcDadosTomador soorceInfTomador = destInfDeclaracaoPrestacaoServico.Tomador;
+                tcDadosTomador destInfTomador = destInfDeclaracaoPrestacaoServico.Tomador = new tcDadosTomador();
+                nfsetipos.tcDadosTomador origInfTomador = origInfDeclaracaoPrestacaoServico.Tomador;
 
-                if (soorceInfTomador.IdentificacaoTomador != null)
+                if (origInfTomador.IdentificacaoTomador != null)
                 {
-                    destinfTomador.IdentificacaoTomador = new tcIdentificacaoTomador();
+                    destInfTomador.IdentificacaoTomador = new tcIdentificacaoTomador();
 
-                    if (soorceInfTomador.IdentificacaoTomador.CpfCnpj != null)
+                    if (origInfTomador.IdentificacaoTomador.CpfCnpj != null)
                     {
-                        destinfTomador.IdentificacaoTomador.CpfCnpj = new tcCpfCnpj();
-                        destinfTomador.IdentificacaoTomador.CpfCnpj.ItemElementName = (ItemChoiceType)soorceInfTomador.IdentificacaoTomador.CpfCnpj.ItemElementName;
-                        destinfTomador.IdentificacaoTomador.CpfCnpj.Item = soorceInfTomador.IdentificacaoTomador.CpfCnpj.Item;
+                        destInfTomador.IdentificacaoTomador.CpfCnpj = new tcCpfCnpj();
+                        destInfTomador.IdentificacaoTomador.CpfCnpj.ItemElementName = (ItemChoiceType)origInfTomador.IdentificacaoTomador.CpfCnpj.ItemElementName;
+                        destInfTomador.IdentificacaoTomador.CpfCnpj.Item = origInfTomador.IdentificacaoTomador.CpfCnpj.Item;
                     }
-                    destinfTomador.IdentificacaoTomador.InscricaoMunicipal = soorceInfTomador.IdentificacaoTomador.InscricaoMunicipal;
+                    destInfTomador.IdentificacaoTomador.InscricaoMunicipal = origInfTomador.IdentificacaoTomador.InscricaoMunicipal;
                 }
-                destinfTomador.RazaoSocial = soorceInfTomador.RazaoSocial;
+                destInfTomador.RazaoSocial = origInfTomador.RazaoSocial;
 
-                if (soorceServico.ExigibilidadeISS == 4)
+                if (origServico.ExigibilidadeISS == 4)
                 {
                     if (orig.ComplementoServicos[nCont].Servico.CodigoPais != null)
-                        destsourceServico.CodigoPais = orig.ComplementoServicos[nCont].Servico.CodigoPais;
+                        destServico.CodigoPais = orig.ComplementoServicos[nCont].Servico.CodigoPais;
                 }
 
 
-                if (soorceInfTomador.Endereco != null)
+                if (origInfTomador.Endereco != null)
                 {
-                    destinfTomador.Endereco = new tcEndereco();
-                    destinfTomador.Endereco.Endereco = soorceInfTomador.Endereco.Endereco;
-                    destinfTomador.Endereco.Numero = soorceInfTomador.Endereco.Numero;
-                    destinfTomador.Endereco.Complemento = soorceInfTomador.Endereco.Complemento;
-                    destinfTomador.Endereco.Bairro = soorceInfTomador.Endereco.Bairro;
-                    destinfTomador.Endereco.CodigoMunicipioSpecified = soorceInfTomador.Endereco.CodigoMunicipioSpecified;
-                    destinfTomador.Endereco.CodigoMunicipio = soorceInfTomador.Endereco.CodigoMunicipio;
-                    destinfTomador.Endereco.Uf = soorceInfTomador.Endereco.Uf;
+                    destInfTomador.Endereco = new tcEndereco();
+                    destInfTomador.Endereco.Endereco = origInfTomador.Endereco.Endereco;
+                    destInfTomador.Endereco.Numero = origInfTomador.Endereco.Numero;
+                    destInfTomador.Endereco.Complemento = origInfTomador.Endereco.Complemento;
+                    destInfTomador.Endereco.Bairro = origInfTomador.Endereco.Bairro;
+                    destInfTomador.Endereco.CodigoMunicipioSpecified = origInfTomador.Endereco.CodigoMunicipioSpecified;
+                    destInfTomador.Endereco.CodigoMunicipio = origInfTomador.Endereco.CodigoMunicipio;
+                    destInfTomador.Endereco.Uf = origInfTomador.Endereco.Uf;
 
-                    if (soorceInfTomador.Endereco.Uf.Equals("EX", StringComparison.OrdinalIgnoreCase) && soorceInfTomador.Endereco.CodigoMunicipio.ToString().Equals("9999999"))
-                        destinfTomador.Endereco.CodigoPais = soorceInfTomador.Endereco.CodigoPais.ToString();
+                    if (origInfTomador.Endereco.Uf.Equals("EX", StringComparison.OrdinalIgnoreCase) && origInfTomador.Endereco.CodigoMunicipio.ToString().Equals("9999999"))
+                        destInfTomador.Endereco.CodigoPais = origInfTomador.Endereco.CodigoPais.ToString();
                     else
-                        destinfTomador.Endereco.CodigoPais = "1058";
+                        destInfTomador.Endereco.CodigoPais = "1058";
 
-                    if ((destsourceServico.CodigoPais != null) && (destsourceServico.CodigoPais.Trim() != "1058"))
-                        destinfTomador.Endereco.CodigoPais = soorceInfTomador.Endereco.CodigoPais.ToString();
+                    if ((destServico.CodigoPais != null) && (destServico.CodigoPais.Trim() != "1058"))
+                        destInfTomador.Endereco.CodigoPais = origInfTomador.Endereco.CodigoPais.ToString();
 
-                    destinfTomador.Endereco.Cep = soorceInfTomador.Endereco.Cep;
+                    destInfTomador.Endereco.Cep = origInfTomador.Endereco.Cep;
                 }
 
-                if (soorceInfTomador.Contato != null)
+                if (origInfTomador.Contato != null)
                 {
-                    destinfTomador.Contato = new tcContato();
-                    destinfTomador.Contato.Telefone = soorceInfTomador.Contato.Telefone;
-                    destinfTomador.Contato.Email = soorceInfTomador.Contato.Email;
+                    destInfTomador.Contato = new tcContato();
+                    destInfTomador.Contato.Telefone = origInfTomador.Contato.Telefone;
+                    destInfTomador.Contato.Email = origInfTomador.Contato.Email;
                 }
 
-                sourceInfDeclaracaoPrestacaoServico.Intermediario = null;
+                destInfDeclaracaoPrestacaoServico.Intermediario = null;
             }
 
             return enviarLoteRpsEnvio;
