@@ -674,8 +674,8 @@ namespace plugins
 
             infDeclaracaoPrestacaoServico.Servico = new tcDadosServico();
 
-            tcDadosServico serviceSource = infDeclaracaoPrestacaoServico.Servico;
-            nfsetipos.tcDadosServico serviceDest = infDeclaracaoPrestacaoServiceV1.Servico;
+            tcDadosServico servico = infDeclaracaoPrestacaoServico.Servico;
+            nfsetipos.tcDadosServico servicoV1 = infDeclaracaoPrestacaoServiceV1.Servico;
 
 
             infRps.Id = infRpsV1.Id;
@@ -697,57 +697,57 @@ namespace plugins
             infDeclaracaoPrestacaoServico.OptanteSimplesNacional = infDeclaracaoPrestacaoServiceV1.OptanteSimplesNacional;
             infDeclaracaoPrestacaoServico.IncentivoFiscal = infDeclaracaoPrestacaoServiceV1.IncentivoFiscal;
 
-            serviceSource.Valores = new tcValoresDeclaracaoServico();
+            servico.Valores = new tcValoresDeclaracaoServico();
 
-            tcValoresDeclaracaoServico valoreDeclaracaoServicoSource = serviceSource.Valores;
-            nfsetipos.tcValoresDeclaracaoServico valoreDeclaracaoServicoDest = serviceDest.Valores;
+            tcValoresDeclaracaoServico valoresDeclaracaoServico = servico.Valores;
+            nfsetipos.tcValoresDeclaracaoServico valoresDeclaracaoServicoV1 = servicoV1.Valores;
 
-            valoreDeclaracaoServicoSource.ValorServicos = valoreDeclaracaoServicoDest.ValorServicos;
-            valoreDeclaracaoServicoSource.ValorDeducoesSpecified = valoreDeclaracaoServicoDest.ValorDeducoesSpecified;
-            valoreDeclaracaoServicoSource.ValorDeducoes = valoreDeclaracaoServicoDest.ValorDeducoes;
-            valoreDeclaracaoServicoSource.ValorPisSpecified = valoreDeclaracaoServicoDest.ValorPisSpecified;
-            valoreDeclaracaoServicoSource.ValorPis = valoreDeclaracaoServicoDest.ValorPis;
-            valoreDeclaracaoServicoSource.ValorCofinsSpecified = valoreDeclaracaoServicoDest.ValorCofinsSpecified;
-            valoreDeclaracaoServicoSource.ValorCofins = valoreDeclaracaoServicoDest.ValorCofins;
-            valoreDeclaracaoServicoSource.ValorInssSpecified = valoreDeclaracaoServicoDest.ValorInssSpecified;
-            valoreDeclaracaoServicoSource.ValorInss = valoreDeclaracaoServicoDest.ValorInss;
-            valoreDeclaracaoServicoSource.ValorIrSpecified = valoreDeclaracaoServicoDest.ValorIrSpecified;
-            valoreDeclaracaoServicoSource.ValorIr = valoreDeclaracaoServicoDest.ValorIr;
-            valoreDeclaracaoServicoSource.ValorCsllSpecified = valoreDeclaracaoServicoDest.ValorCsllSpecified;
-            valoreDeclaracaoServicoSource.ValorCsll = valoreDeclaracaoServicoDest.ValorCsll;
-            valoreDeclaracaoServicoSource.OutrasRetencoesSpecified = valoreDeclaracaoServicoDest.OutrasRetencoesSpecified;
-            valoreDeclaracaoServicoSource.OutrasRetencoes = valoreDeclaracaoServicoDest.OutrasRetencoes;
-            valoreDeclaracaoServicoSource.ValorIss = valoreDeclaracaoServicoDest.ValorIss;
-            valoreDeclaracaoServicoSource.ValorIssSpecified = valoreDeclaracaoServicoDest.ValorIssSpecified;
-            valoreDeclaracaoServicoSource.Aliquota = valoreDeclaracaoServicoDest.Aliquota;
-            valoreDeclaracaoServicoSource.AliquotaSpecified = valoreDeclaracaoServicoDest.AliquotaSpecified;
-            valoreDeclaracaoServicoSource.DescontoIncondicionadoSpecified = valoreDeclaracaoServicoDest.DescontoIncondicionadoSpecified;
-            valoreDeclaracaoServicoSource.DescontoIncondicionado = valoreDeclaracaoServicoDest.DescontoIncondicionado;
-            valoreDeclaracaoServicoSource.DescontoCondicionadoSpecified = valoreDeclaracaoServicoDest.DescontoCondicionadoSpecified;
-            valoreDeclaracaoServicoSource.DescontoCondicionado = valoreDeclaracaoServicoDest.DescontoCondicionado;
+            valoresDeclaracaoServico.ValorServicos = valoresDeclaracaoServicoV1.ValorServicos;
+            valoresDeclaracaoServico.ValorDeducoesSpecified = valoresDeclaracaoServicoV1.ValorDeducoesSpecified;
+            valoresDeclaracaoServico.ValorDeducoes = valoresDeclaracaoServicoV1.ValorDeducoes;
+            valoresDeclaracaoServico.ValorPisSpecified = valoresDeclaracaoServicoV1.ValorPisSpecified;
+            valoresDeclaracaoServico.ValorPis = valoresDeclaracaoServicoV1.ValorPis;
+            valoresDeclaracaoServico.ValorCofinsSpecified = valoresDeclaracaoServicoV1.ValorCofinsSpecified;
+            valoresDeclaracaoServico.ValorCofins = valoresDeclaracaoServicoV1.ValorCofins;
+            valoresDeclaracaoServico.ValorInssSpecified = valoresDeclaracaoServicoV1.ValorInssSpecified;
+            valoresDeclaracaoServico.ValorInss = valoresDeclaracaoServicoV1.ValorInss;
+            valoresDeclaracaoServico.ValorIrSpecified = valoresDeclaracaoServicoV1.ValorIrSpecified;
+            valoresDeclaracaoServico.ValorIr = valoresDeclaracaoServicoV1.ValorIr;
+            valoresDeclaracaoServico.ValorCsllSpecified = valoresDeclaracaoServicoV1.ValorCsllSpecified;
+            valoresDeclaracaoServico.ValorCsll = valoresDeclaracaoServicoV1.ValorCsll;
+            valoresDeclaracaoServico.OutrasRetencoesSpecified = valoresDeclaracaoServicoV1.OutrasRetencoesSpecified;
+            valoresDeclaracaoServico.OutrasRetencoes = valoresDeclaracaoServicoV1.OutrasRetencoes;
+            valoresDeclaracaoServico.ValorIss = valoresDeclaracaoServicoV1.ValorIss;
+            valoresDeclaracaoServico.ValorIssSpecified = valoresDeclaracaoServicoV1.ValorIssSpecified;
+            valoresDeclaracaoServico.Aliquota = valoresDeclaracaoServicoV1.Aliquota;
+            valoresDeclaracaoServico.AliquotaSpecified = valoresDeclaracaoServicoV1.AliquotaSpecified;
+            valoresDeclaracaoServico.DescontoIncondicionadoSpecified = valoresDeclaracaoServicoV1.DescontoIncondicionadoSpecified;
+            valoresDeclaracaoServico.DescontoIncondicionado = valoresDeclaracaoServicoV1.DescontoIncondicionado;
+            valoresDeclaracaoServico.DescontoCondicionadoSpecified = valoresDeclaracaoServicoV1.DescontoCondicionadoSpecified;
+            valoresDeclaracaoServico.DescontoCondicionado = valoresDeclaracaoServicoV1.DescontoCondicionado;
 
-            serviceSource.IssRetido = serviceDest.IssRetido;
-            serviceSource.ResponsavelRetencao = serviceDest.ResponsavelRetencao;
-            serviceSource.ResponsavelRetencaoSpecified = serviceDest.ResponsavelRetencaoSpecified;
-            serviceSource.ItemListaServico = serviceDest.ItemListaServico;
-            serviceSource.CodigoCnaeSpecified = serviceDest.CodigoCnaeSpecified;
-            serviceSource.CodigoCnae = serviceDest.CodigoCnae;
-            serviceSource.CodigoTributacaoMunicipio = serviceDest.CodigoTributacaoMunicipio;
-            serviceSource.Discriminacao = serviceDest.Discriminacao;
-            serviceSource.CodigoMunicipio = serviceDest.CodigoMunicipio;
-            serviceSource.CodigoPais = serviceDest.CodigoPais;
-            serviceSource.ExigibilidadeISS = serviceDest.ExigibilidadeISS;
+            servico.IssRetido = servicoV1.IssRetido;
+            servico.ResponsavelRetencao = servicoV1.ResponsavelRetencao;
+            servico.ResponsavelRetencaoSpecified = servicoV1.ResponsavelRetencaoSpecified;
+            servico.ItemListaServico = servicoV1.ItemListaServico;
+            servico.CodigoCnaeSpecified = servicoV1.CodigoCnaeSpecified;
+            servico.CodigoCnae = servicoV1.CodigoCnae;
+            servico.CodigoTributacaoMunicipio = servicoV1.CodigoTributacaoMunicipio;
+            servico.Discriminacao = servicoV1.Discriminacao;
+            servico.CodigoMunicipio = servicoV1.CodigoMunicipio;
+            servico.CodigoPais = servicoV1.CodigoPais;
+            servico.ExigibilidadeISS = servicoV1.ExigibilidadeISS;
 
 
-            serviceSource.MunicipioIncidenciaSpecified = false;
+            servico.MunicipioIncidenciaSpecified = false;
 
-            if (serviceDest.ExigibilidadeISS == 1 || serviceDest.ExigibilidadeISS == 6 || serviceDest.ExigibilidadeISS == 7)
+            if (servicoV1.ExigibilidadeISS == 1 || servicoV1.ExigibilidadeISS == 6 || servicoV1.ExigibilidadeISS == 7)
             {
-                serviceSource.MunicipioIncidenciaSpecified = true;
-                serviceSource.MunicipioIncidencia = serviceDest.CodigoMunicipio;
+                servico.MunicipioIncidenciaSpecified = true;
+                servico.MunicipioIncidencia = servicoV1.CodigoMunicipio;
             }
 
-            serviceSource.NumeroProcesso = serviceDest.NumeroProcesso;
+            servico.NumeroProcesso = servicoV1.NumeroProcesso;
 
             infDeclaracaoPrestacaoServico.Prestador = new tcIdentificacaoPrestador();
             infDeclaracaoPrestacaoServico.Prestador.CpfCnpj = new tcCpfCnpj();
@@ -757,58 +757,58 @@ namespace plugins
 
             infDeclaracaoPrestacaoServico.Tomador = new tcDadosTomador();
 
-            tcDadosTomador tomadorSource = infDeclaracaoPrestacaoServico.Tomador;
-            nfsetipos.tcDadosTomador tomadorDest = infDeclaracaoPrestacaoServiceV1.Tomador;
+            tcDadosTomador tomador = infDeclaracaoPrestacaoServico.Tomador;
+            nfsetipos.tcDadosTomador tomadorV1 = infDeclaracaoPrestacaoServiceV1.Tomador;
 
-            if (tomadorDest.IdentificacaoTomador != null)
+            if (tomadorV1.IdentificacaoTomador != null)
             {
-                tomadorSource.IdentificacaoTomador = new tcIdentificacaoTomador();
+                tomador.IdentificacaoTomador = new tcIdentificacaoTomador();
 
-                if (tomadorDest.IdentificacaoTomador.CpfCnpj != null)
+                if (tomadorV1.IdentificacaoTomador.CpfCnpj != null)
                 {
-                    tomadorSource.IdentificacaoTomador.CpfCnpj = new tcCpfCnpj();
-                    tomadorSource.IdentificacaoTomador.CpfCnpj.ItemElementName = (ItemChoiceType)tomadorDest.IdentificacaoTomador.CpfCnpj.ItemElementName;
-                    tomadorSource.IdentificacaoTomador.CpfCnpj.Item = tomadorDest.IdentificacaoTomador.CpfCnpj.Item;
+                    tomador.IdentificacaoTomador.CpfCnpj = new tcCpfCnpj();
+                    tomador.IdentificacaoTomador.CpfCnpj.ItemElementName = (ItemChoiceType)tomadorV1.IdentificacaoTomador.CpfCnpj.ItemElementName;
+                    tomador.IdentificacaoTomador.CpfCnpj.Item = tomadorV1.IdentificacaoTomador.CpfCnpj.Item;
                 }
-                tomadorSource.IdentificacaoTomador.InscricaoMunicipal = tomadorDest.IdentificacaoTomador.InscricaoMunicipal;
+                tomador.IdentificacaoTomador.InscricaoMunicipal = tomadorV1.IdentificacaoTomador.InscricaoMunicipal;
             }
-            tomadorSource.RazaoSocial = tomadorDest.RazaoSocial;
+            tomador.RazaoSocial = tomadorV1.RazaoSocial;
 
-            if (serviceDest.ExigibilidadeISS == 4)
+            if (servicoV1.ExigibilidadeISS == 4)
             {
                 if (orig.ComplementoServicos[0].Servico.CodigoPais != null)
-                    serviceSource.CodigoPais = orig.ComplementoServicos[0].Servico.CodigoPais;
+                    servico.CodigoPais = orig.ComplementoServicos[0].Servico.CodigoPais;
             }
 
-            if (tomadorDest.Endereco != null)
+            if (tomadorV1.Endereco != null)
             {
-                tomadorSource.Endereco = new tcEndereco();
-                tomadorSource.Endereco.Endereco = tomadorDest.Endereco.Endereco;
-                tomadorSource.Endereco.Numero = tomadorDest.Endereco.Numero;
-                tomadorSource.Endereco.Complemento = tomadorDest.Endereco.Complemento;
-                tomadorSource.Endereco.Bairro = tomadorDest.Endereco.Bairro;
-                tomadorSource.Endereco.CodigoMunicipioSpecified = tomadorDest.Endereco.CodigoMunicipioSpecified;
-                tomadorSource.Endereco.CodigoMunicipio = tomadorDest.Endereco.CodigoMunicipio;
-                tomadorSource.Endereco.Uf = tomadorDest.Endereco.Uf;
+                tomador.Endereco = new tcEndereco();
+                tomador.Endereco.Endereco = tomadorV1.Endereco.Endereco;
+                tomador.Endereco.Numero = tomadorV1.Endereco.Numero;
+                tomador.Endereco.Complemento = tomadorV1.Endereco.Complemento;
+                tomador.Endereco.Bairro = tomadorV1.Endereco.Bairro;
+                tomador.Endereco.CodigoMunicipioSpecified = tomadorV1.Endereco.CodigoMunicipioSpecified;
+                tomador.Endereco.CodigoMunicipio = tomadorV1.Endereco.CodigoMunicipio;
+                tomador.Endereco.Uf = tomadorV1.Endereco.Uf;
 
-                if (tomadorDest.Endereco.Uf.Equals("EX", StringComparison.OrdinalIgnoreCase) && tomadorDest.Endereco.CodigoMunicipio.ToString().Equals("9999999"))
+                if (tomadorV1.Endereco.Uf.Equals("EX", StringComparison.OrdinalIgnoreCase) && tomadorV1.Endereco.CodigoMunicipio.ToString().Equals("9999999"))
                 {
-                    tomadorSource.Endereco.CodigoPais = tomadorDest.Endereco.CodigoPais.ToString();
+                    tomador.Endereco.CodigoPais = tomadorV1.Endereco.CodigoPais.ToString();
                 }
 
                 else
                 {
-                    tomadorSource.Endereco.CodigoPais = "1058";
+                    tomador.Endereco.CodigoPais = "1058";
                 }
 
-                tomadorSource.Endereco.Cep = tomadorDest.Endereco.Cep;
+                tomador.Endereco.Cep = tomadorV1.Endereco.Cep;
             }
 
-            if (tomadorDest.Contato != null)
+            if (tomadorV1.Contato != null)
             {
-                tomadorSource.Contato = new tcContato();
-                tomadorSource.Contato.Telefone = tomadorDest.Contato.Telefone;
-                tomadorSource.Contato.Email = tomadorDest.Contato.Email;
+                tomador.Contato = new tcContato();
+                tomador.Contato.Telefone = tomadorV1.Contato.Telefone;
+                tomador.Contato.Email = tomadorV1.Contato.Email;
             }
 
             infDeclaracaoPrestacaoServico.Intermediario = null;
@@ -996,15 +996,15 @@ namespace plugins
             {
                 infDeclaracaoPrestacaoServico.Servico = new nfsetipos.tcDadosServico();
 
-                tcDadosServico serviceDestin = infDeclaracaoPrestacaoServicoOrigin.Servico;
-                nfsetipos.tcDadosServico serviceSource = infDeclaracaoPrestacaoServico.Servico;
+                tcDadosServico serviceOrigin = infDeclaracaoPrestacaoServicoOrigin.Servico;
+                nfsetipos.tcDadosServico serviceDestin = infDeclaracaoPrestacaoServico.Servico;
 
-                if (serviceDestin.Valores != null)
+                if (serviceOrigin.Valores != null)
                 {
                     infDeclaracaoPrestacaoServico.Servico.Valores = new nfsetipos.tcValoresDeclaracaoServico();
 
-                    tcValoresDeclaracaoServico serviceValoreOrigin = serviceDestin.Valores;
-                    nfsetipos.tcValoresDeclaracaoServico serviceValoresDestin = serviceSource.Valores;
+                    tcValoresDeclaracaoServico serviceValoreOrigin = serviceOrigin.Valores;
+                    nfsetipos.tcValoresDeclaracaoServico serviceValoresDestin = serviceDestin.Valores;
 
                     serviceValoresDestin.ValorServicos = serviceValoreOrigin.ValorServicos;
                     serviceValoresDestin.ValorDeducoesSpecified = serviceValoreOrigin.ValorDeducoesSpecified;
@@ -1031,20 +1031,20 @@ namespace plugins
                     serviceValoresDestin.DescontoCondicionado = serviceValoreOrigin.DescontoCondicionado;
                 }
 
-                serviceSource.IssRetido = serviceDestin.IssRetido;
-                serviceSource.ResponsavelRetencaoSpecified = serviceDestin.ResponsavelRetencaoSpecified;
-                serviceSource.ResponsavelRetencao = serviceDestin.ResponsavelRetencao;
-                serviceSource.ItemListaServico = serviceDestin.ItemListaServico;
-                serviceSource.CodigoCnaeSpecified = serviceDestin.CodigoCnaeSpecified;
-                serviceSource.CodigoCnae = serviceDestin.CodigoCnae;
-                serviceSource.CodigoTributacaoMunicipio = serviceDestin.CodigoTributacaoMunicipio;
-                serviceSource.Discriminacao = serviceDestin.Discriminacao;
-                serviceSource.CodigoMunicipio = serviceDestin.CodigoMunicipio;
-                serviceSource.CodigoPais = serviceDestin.CodigoPais;
-                serviceSource.ExigibilidadeISS = serviceDestin.ExigibilidadeISS;
-                serviceSource.MunicipioIncidenciaSpecified = serviceDestin.MunicipioIncidenciaSpecified;
-                serviceSource.MunicipioIncidencia = serviceDestin.MunicipioIncidencia;
-                serviceSource.NumeroProcesso = serviceDestin.NumeroProcesso;
+                serviceDestin.IssRetido = serviceOrigin.IssRetido;
+                serviceDestin.ResponsavelRetencaoSpecified = serviceOrigin.ResponsavelRetencaoSpecified;
+                serviceDestin.ResponsavelRetencao = serviceOrigin.ResponsavelRetencao;
+                serviceDestin.ItemListaServico = serviceOrigin.ItemListaServico;
+                serviceDestin.CodigoCnaeSpecified = serviceOrigin.CodigoCnaeSpecified;
+                serviceDestin.CodigoCnae = serviceOrigin.CodigoCnae;
+                serviceDestin.CodigoTributacaoMunicipio = serviceOrigin.CodigoTributacaoMunicipio;
+                serviceDestin.Discriminacao = serviceOrigin.Discriminacao;
+                serviceDestin.CodigoMunicipio = serviceOrigin.CodigoMunicipio;
+                serviceDestin.CodigoPais = serviceOrigin.CodigoPais;
+                serviceDestin.ExigibilidadeISS = serviceOrigin.ExigibilidadeISS;
+                serviceDestin.MunicipioIncidenciaSpecified = serviceOrigin.MunicipioIncidenciaSpecified;
+                serviceDestin.MunicipioIncidencia = serviceOrigin.MunicipioIncidencia;
+                serviceDestin.NumeroProcesso = serviceOrigin.NumeroProcesso;
             }
 
             if (infDeclaracaoPrestacaoServicoOrigin.Prestador != null)
