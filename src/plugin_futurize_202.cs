@@ -71,7 +71,7 @@ namespace plugins
         /// <param name="resposta"></param>
         public void BeltaroConsultarLoteRps(nfsetipos.BeltaroConsultarLoteRpsEnvio envio, string url, X509Certificate2 certificado, ref string resposta)
         {
-            Log.WriteLine("plugin_futurize_202 BeltaroConsultarLoteRps v2 20/05/2024");
+            Log.WriteLine("plugin_futurize_202 BeltaroConsultarLoteRps " + VERSAO);
 
             if (FunGenericas.BuscaComplementosConfigurador(envio.ConsultarLoteRpsEnvio.Prestador.CpfCnpj.Item, "gerarNFSe").Trim().ToLower().Equals("sim"))
             {
@@ -79,8 +79,7 @@ namespace plugins
                 string sNomArq = envio.ConsultarLoteRpsEnvio.Prestador.CpfCnpj.Item + "." + envio.ConsultarLoteRpsEnvio.Protocolo;
                 var file = new System.IO.StreamReader("controle\\" + sNomArq);
                 #region busca informações do arquivo de controle
-                string sLinha = "";
-                sLinha = file.ReadLine();
+                string sLinha = file.ReadLine();
                 file.Close();
                 string[] sValores = sLinha.Split('|');
                 #endregion
@@ -94,8 +93,7 @@ namespace plugins
                 envioConsultar.ConsultarNfseRpsEnvio.IdentificacaoRps.Serie = sValores[1].Trim();
                 envioConsultar.ConsultarNfseRpsEnvio.IdentificacaoRps.Tipo = sbyte.Parse(sValores[2]);
                 this.BeltaroConsultarNfseRps(envioConsultar, url, certificado, ref resposta);
-                string sRetorno = resposta;
-                sRetorno = sRetorno.Replace("ConsultarNfseRpsResposta", "ConsultarLoteRpsResposta");
+                string sRetorno = resposta.Replace("ConsultarNfseRpsResposta", "ConsultarLoteRpsResposta");
                 if (sRetorno.Contains("ListaMensagemRetorno"))
                 {
                     sRetorno = sRetorno.Replace("<ListaMensagemRetorno>", "<Situacao>3</Situacao><ListaMensagemRetorno>");
@@ -120,7 +118,7 @@ namespace plugins
 
                 Log.WriteLine("ENVIO convertido\r\n" + xml);
 
-                XmlDocument dadosXmlDoc = FunGenericas.CriaXmlDocument(xml);
+                FunGenericas.CriaXmlDocument(xml);
 
 
                 string sRetorno = this.Transmite(url, certificado, "ConsultarLoteRps", xml);
@@ -135,7 +133,7 @@ namespace plugins
 
         public void BeltaroConsultarNfseRps(nfsetipos.BeltaroConsultarNfseRpsEnvio envio, string url, X509Certificate2 certificado, ref string resposta)
         {
-            Log.WriteLine("plugin_futurize_202 BeltaroConsultarNfseRps v2 20/05/2024");
+            Log.WriteLine("plugin_futurize_202 BeltaroConsultarNfseRps " + VERSAO);
 
             var consultarNfseRpsEnvio = ConverteConsultarNfseRpsEnvio(envio);
             System.IO.Stream stream = new MemoryStream(512000);
@@ -148,7 +146,7 @@ namespace plugins
 
             Log.WriteLine("ENVIO convertido\r\n" + xml);
 
-            XmlDocument dadosXmlDoc = FunGenericas.CriaXmlDocument(xml);
+            FunGenericas.CriaXmlDocument(xml);
 
             string sRetorno = this.Transmite(url, certificado, "ConsultarNfsePorRps", xml);
 
@@ -170,17 +168,14 @@ namespace plugins
                 Log.WriteLine("RESPOSTA TRATADA\r\n" + sRetorno);
 
                 XmlDocument docResult = new XmlDocument();
-                XmlNodeList messageAll = null;
-
                 docResult.LoadXml(sRetorno);
 
-                messageAll = docResult.GetElementsByTagName("Numero", "*");
+                XmlNodeList numeroList = docResult.GetElementsByTagName("Numero", "*");
 
-                if (messageAll != null && messageAll.Count > 0)
+                if (numeroList != null && numeroList.Count > 0)
                 {
                     string gerarCompNfse = MontaCompNfse(sRetorno, envio.ConsultarNfseRpsEnvio.Prestador.CpfCnpj.Item);
-                    string sReplace = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><ConsultarNfseRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\">" + gerarCompNfse + "</ConsultarNfseRpsResposta>";
-                    resposta = sReplace;
+                    resposta = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><ConsultarNfseRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\">" + gerarCompNfse + "</ConsultarNfseRpsResposta>";
                 }
                 else
                 {
@@ -209,7 +204,7 @@ namespace plugins
 
         public void BeltaroConsultarNfse(nfsetipos.BeltaroConsultarNfseEnvio envio, string url, X509Certificate2 certificado, ref string resposta)
         {
-            Log.WriteLine("plugin_futurize_202 BeltaroConsultarNfse v2 20/05/2024");
+            Log.WriteLine("plugin_futurize_202 BeltaroConsultarNfse " + VERSAO);
 
             var consultarNfseEnvio = ConverteConsultarNfseEnvio(envio);
             System.IO.Stream stream = new MemoryStream(512000);
@@ -222,7 +217,7 @@ namespace plugins
 
             Log.WriteLine("ENVIO convertido\r\n" + xml);
 
-            XmlDocument dadosXmlDoc = FunGenericas.CriaXmlDocument(xml);
+            FunGenericas.CriaXmlDocument(xml);
 
             string sRetorno = this.Transmite(url, certificado, "ConsultarNfsePorFaixa", xml);
             sRetorno = sRetorno.Replace("&lt;", "<");
@@ -290,14 +285,12 @@ namespace plugins
         private string MontaCompNfse(string respPrefeitura, string cnpj)
         {
             XmlDocument docCompNfse = FunGenericas.CriaXmlDocument(respPrefeitura);
-            string sNum = "";
-            XmlNodeList messageAll = docCompNfse.GetElementsByTagName("Numero", "*");
+            XmlNodeList numeroList = docCompNfse.GetElementsByTagName("Numero", "*");
             XmlNodeList numeroRps = docCompNfse.GetElementsByTagName("IdentificacaoRps");
-            XmlNodeList inf = docCompNfse.GetElementsByTagName("InfDeclaracaoPrestacaoServico");
             XmlNodeList dhProcessamentoList = docCompNfse.GetElementsByTagName("DataEmissao", "*");
             XmlNodeList verificacaoList = docCompNfse.GetElementsByTagName("CodigoVerificacao", "*");
 
-            sNum = messageAll[0].InnerText;
+            string sNum = numeroList[0].InnerText;
             string sNumRps = numeroRps[0].ChildNodes[0].InnerText;
 
 
@@ -317,13 +310,9 @@ namespace plugins
             string sNumeroNfse = retornaNumeroNfse(envio.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.Numero);
             string sCNPJ = envio.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CpfCnpj.Item;
             string sDataHora = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss");
-            string sNumero = "";
+            string sNumero = VerificaNumeroNfseParam(sCNPJ, sNumeroNfse);
 
-            sNumero = VerificaNumeroNfseParam(sCNPJ, sNumeroNfse);
-
-            string retCancelamento;
-
-            retCancelamento = "<RetCancelamento><NfseCancelamento versao=\"2.04\"><Confirmacao><Pedido><InfPedidoCancelamento><IdentificacaoNfse><Numero>" + sNumero
+            string retCancelamento = "<RetCancelamento><NfseCancelamento versao=\"2.04\"><Confirmacao><Pedido><InfPedidoCancelamento><IdentificacaoNfse><Numero>" + sNumero
                 + "</Numero><CpfCnpj><Cnpj>" + sCNPJ + "</Cnpj></CpfCnpj><InscricaoMunicipal>"
                 + envio.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.InscricaoMunicipal
                 + "</InscricaoMunicipal><CodigoMunicipio>" + envio.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CodigoMunicipio.ToString()
@@ -396,25 +385,25 @@ namespace plugins
 
             foreach (XmlNode item in listagem)
             {
-                XmlNode Cnpj = item.FirstChild;
+                XmlNode campo = item.FirstChild;
 
-                if (Cnpj.InnerText.Equals(cnpj))
+                if (campo.InnerText.Equals(cnpj))
                 {
-                    Cnpj = Cnpj.NextSibling;
+                    campo = campo.NextSibling;
 
-                    while (Cnpj != null)
+                    while (campo != null)
                     {
-                        if (Cnpj.LocalName.Equals("numeroNotaPrefeitura"))
+                        if (campo.LocalName.Equals("numeroNotaPrefeitura"))
                         {
-                            numeroNotaPrefeitura = Cnpj.InnerText;
+                            numeroNotaPrefeitura = campo.InnerText;
                         }
 
-                        Cnpj = Cnpj.NextSibling;
+                        campo = campo.NextSibling;
                     }
                 }
             }
 
-            return (numeroNotaPrefeitura.Equals("s")) ? true : false;
+            return numeroNotaPrefeitura.Equals("s");
         }
 
         public static string retornaNumeroNfse(string numeroNfse)
@@ -844,10 +833,7 @@ namespace plugins
             if (!dest.IdentificacaoRps.Numero.Length.Equals(15))
             {
                 dest.IdentificacaoRps.Numero = dest.IdentificacaoRps.Numero.PadLeft(11, '0');
-                DateTime date = new DateTime();
-                date = DateTime.Now;
-                string _year = date.Year.ToString();
-                dest.IdentificacaoRps.Numero = _year + dest.IdentificacaoRps.Numero;
+                dest.IdentificacaoRps.Numero = DateTime.Now.Year.ToString() + dest.IdentificacaoRps.Numero;
             }
             dest.IdentificacaoRps.Serie = orig.ConsultarNfseRpsEnvio.IdentificacaoRps.Serie;
             dest.IdentificacaoRps.Tipo = orig.ConsultarNfseRpsEnvio.IdentificacaoRps.Tipo;
@@ -1078,7 +1064,7 @@ namespace plugins
                     infDeclaracaoPrestacaoServico.Tomador.Endereco.CodigoMunicipio = infDeclaracaoPrestacaoServicoOrigin.Tomador.Endereco.CodigoMunicipio;
                     infDeclaracaoPrestacaoServico.Tomador.Endereco.Uf = infDeclaracaoPrestacaoServicoOrigin.Tomador.Endereco.Uf;
                     infDeclaracaoPrestacaoServico.Tomador.Endereco.CodigoPais = int.Parse(infDeclaracaoPrestacaoServicoOrigin.Tomador.Endereco.CodigoPais);
-                    infDeclaracaoPrestacaoServico.Tomador.Endereco.Cep = infDeclaracaoPrestacaoServicoOrigin.Tomador.Endereco.Cep.ToString();
+                    infDeclaracaoPrestacaoServico.Tomador.Endereco.Cep = infDeclaracaoPrestacaoServicoOrigin.Tomador.Endereco.Cep;
                 }
 
                 if (infDeclaracaoPrestacaoServicoOrigin.Tomador.Contato != null)
