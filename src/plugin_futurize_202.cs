@@ -242,9 +242,9 @@ namespace plugins
             httpRequest.Method = "POST";
             httpRequest.ContentType = "text/xml;charset=UTF-8";
 
-            String namespc = "http://nfse.abrasf.org.br/" + operacao;
+            String soapAction = "http://nfse.abrasf.org.br/" + operacao;
 
-            httpRequest.Headers.Add("SOAPAction", namespc);
+            httpRequest.Headers.Add("SOAPAction", soapAction);
 
             string sSoap =
                  "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:nfse=\"http://nfse.abrasf.org.br\"><soapenv:Header/><soapenv:Body><nfse:"
@@ -989,32 +989,32 @@ namespace plugins
                 {
                     infDeclaracaoPrestacaoServico.Servico.Valores = new nfsetipos.tcValoresDeclaracaoServico();
 
-                    tcValoresDeclaracaoServico serviceValoreOrigin = serviceOrigin.Valores;
+                    tcValoresDeclaracaoServico serviceValoresOrigin = serviceOrigin.Valores;
                     nfsetipos.tcValoresDeclaracaoServico serviceValoresDestin = serviceDestin.Valores;
 
-                    serviceValoresDestin.ValorServicos = serviceValoreOrigin.ValorServicos;
-                    serviceValoresDestin.ValorDeducoesSpecified = serviceValoreOrigin.ValorDeducoesSpecified;
-                    serviceValoresDestin.ValorDeducoes = serviceValoreOrigin.ValorDeducoes;
-                    serviceValoresDestin.ValorPisSpecified = serviceValoreOrigin.ValorPisSpecified;
-                    serviceValoresDestin.ValorPis = serviceValoreOrigin.ValorPis;
-                    serviceValoresDestin.ValorCofinsSpecified = serviceValoreOrigin.ValorCofinsSpecified;
-                    serviceValoresDestin.ValorCofins = serviceValoreOrigin.ValorCofins;
-                    serviceValoresDestin.ValorInssSpecified = serviceValoreOrigin.ValorInssSpecified;
-                    serviceValoresDestin.ValorInss = serviceValoreOrigin.ValorInss;
-                    serviceValoresDestin.ValorIrSpecified = serviceValoreOrigin.ValorIrSpecified;
-                    serviceValoresDestin.ValorIr = serviceValoreOrigin.ValorIr;
-                    serviceValoresDestin.ValorCsllSpecified = serviceValoreOrigin.ValorCsllSpecified;
-                    serviceValoresDestin.ValorCsll = serviceValoreOrigin.ValorCsll;
-                    serviceValoresDestin.OutrasRetencoesSpecified = serviceValoreOrigin.OutrasRetencoesSpecified;
-                    serviceValoresDestin.OutrasRetencoes = serviceValoreOrigin.OutrasRetencoes;
-                    serviceValoresDestin.ValorIssSpecified = serviceValoreOrigin.ValorIssSpecified;
-                    serviceValoresDestin.ValorIss = serviceValoreOrigin.ValorIss;
-                    serviceValoresDestin.AliquotaSpecified = serviceValoreOrigin.AliquotaSpecified;
-                    serviceValoresDestin.Aliquota = serviceValoreOrigin.Aliquota;
-                    serviceValoresDestin.DescontoIncondicionadoSpecified = serviceValoreOrigin.DescontoIncondicionadoSpecified;
-                    serviceValoresDestin.DescontoIncondicionado = serviceValoreOrigin.DescontoIncondicionado;
-                    serviceValoresDestin.DescontoCondicionadoSpecified = serviceValoreOrigin.DescontoCondicionadoSpecified;
-                    serviceValoresDestin.DescontoCondicionado = serviceValoreOrigin.DescontoCondicionado;
+                    serviceValoresDestin.ValorServicos = serviceValoresOrigin.ValorServicos;
+                    serviceValoresDestin.ValorDeducoesSpecified = serviceValoresOrigin.ValorDeducoesSpecified;
+                    serviceValoresDestin.ValorDeducoes = serviceValoresOrigin.ValorDeducoes;
+                    serviceValoresDestin.ValorPisSpecified = serviceValoresOrigin.ValorPisSpecified;
+                    serviceValoresDestin.ValorPis = serviceValoresOrigin.ValorPis;
+                    serviceValoresDestin.ValorCofinsSpecified = serviceValoresOrigin.ValorCofinsSpecified;
+                    serviceValoresDestin.ValorCofins = serviceValoresOrigin.ValorCofins;
+                    serviceValoresDestin.ValorInssSpecified = serviceValoresOrigin.ValorInssSpecified;
+                    serviceValoresDestin.ValorInss = serviceValoresOrigin.ValorInss;
+                    serviceValoresDestin.ValorIrSpecified = serviceValoresOrigin.ValorIrSpecified;
+                    serviceValoresDestin.ValorIr = serviceValoresOrigin.ValorIr;
+                    serviceValoresDestin.ValorCsllSpecified = serviceValoresOrigin.ValorCsllSpecified;
+                    serviceValoresDestin.ValorCsll = serviceValoresOrigin.ValorCsll;
+                    serviceValoresDestin.OutrasRetencoesSpecified = serviceValoresOrigin.OutrasRetencoesSpecified;
+                    serviceValoresDestin.OutrasRetencoes = serviceValoresOrigin.OutrasRetencoes;
+                    serviceValoresDestin.ValorIssSpecified = serviceValoresOrigin.ValorIssSpecified;
+                    serviceValoresDestin.ValorIss = serviceValoresOrigin.ValorIss;
+                    serviceValoresDestin.AliquotaSpecified = serviceValoresOrigin.AliquotaSpecified;
+                    serviceValoresDestin.Aliquota = serviceValoresOrigin.Aliquota;
+                    serviceValoresDestin.DescontoIncondicionadoSpecified = serviceValoresOrigin.DescontoIncondicionadoSpecified;
+                    serviceValoresDestin.DescontoIncondicionado = serviceValoresOrigin.DescontoIncondicionado;
+                    serviceValoresDestin.DescontoCondicionadoSpecified = serviceValoresOrigin.DescontoCondicionadoSpecified;
+                    serviceValoresDestin.DescontoCondicionado = serviceValoresOrigin.DescontoCondicionado;
                 }
 
                 serviceDestin.IssRetido = serviceOrigin.IssRetido;
